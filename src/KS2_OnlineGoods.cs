@@ -5,7 +5,7 @@ using Kingshop.Api;
 using System.Data;
 using CommonExtend;
 
-namespace Brineren.Bll
+namespace Kingshop.Bll
 {
     /// <summary>
     /// Logs a start and end entry per download run around the shop API call, both tagged with one

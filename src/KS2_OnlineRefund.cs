@@ -9,7 +9,7 @@ using System.Reflection;
 using System.Text;
 using CommonExtend;
 
-namespace Brineren.Bll
+namespace Kingshop.Bll
 {
     public class KS2_OnlineRefund
     {

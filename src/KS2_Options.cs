@@ -1,6 +1,6 @@
-using Brineren.Api.Jingdong;
+using Kingshop.Api.Jingdong;
 
-namespace Brineren.Bll
+namespace Kingshop.Bll
 {
     /// <summary>
     /// 系统配置
@@ -11,7 +11,7 @@ namespace Brineren.Bll
         /// One data-access instance per business object; every method below forwards to it
         /// unchanged, adding no validation or caching.
         /// </summary>
-        readonly Brineren.Dal.KS2_Options _dalKS2_Options = new Dal.KS2_Options();
+        readonly Kingshop.Dal.KS2_Options _dalKS2_Options = new Dal.KS2_Options();
 
         /// <summary>
         /// 获取选项配置
@@ -82,6 +82,22 @@ namespace Brineren.Bll
         {
             // Looks up by name only, without a merchant ID.
             return _dalKS2_Options.GetOptionsData(optionName);
+        }
+
+        /// <summary>
+        /// 获取店铺的选项数据
+        /// </summary>
+        public string GetOptionsData(string ksCustomer_ID, string optionName)
+        {
+            return _dalKS2_Options.GetOptionsData(ksCustomer_ID, optionName);
+        }
+
+        /// <summary>
+        /// 获取零售单所属店铺的选项数据
+        /// </summary>
+        public static string GetKSCustomerOptions(string retailOrderID, string optionName)
+        {
+            return new Dal.KS2_Options().GetKSCustomerOptions(retailOrderID, optionName);
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using Kingshop.Entity;
 using Torvoza.Core;
 using Kingshop.IApi;
 using Torvoza.Kingshop.Commons;
-using System.Data.SqlClient;
 using CommonExtend;
 using Kingshop.Api.Central;
 using Kingshop.Api.BaiSon;
@@ -17,7 +16,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using ConvertService = Torvoza.Core.ConvertService;
 
-namespace Brineren.Bll
+namespace Kingshop.Bll
 {
     public class KS2_RetailOrder
     {

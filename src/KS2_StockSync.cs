@@ -7,7 +7,7 @@ using Kingshop.Dal;
 using CommonExtend;
 
 
-namespace Brineren.Bll
+namespace Kingshop.Bll
 {
     public class KS2_StockSync
     {
@@ -29,8 +29,7 @@ namespace Brineren.Bll
             string guid = "FullStockSync:" + Guid.NewGuid().ToString();
             Log.SaveLog(guid + "开始", ksCustomerEx.KSCustomer_ID);
 
-            // Uses NewStock, not NewIStock as in StockSync.
-            var iStock = ApiFactory.NewStock(ksCustomerEx);
+            var iStock = ApiFactory.NewIStock(ksCustomerEx);
 
             var apiResult = iStock.FullUpload();
 

@@ -1,0 +1,36 @@
+-- Kingshop 数据库（SQLite）。时间列存 'yyyy-MM-dd HH:mm:ss' 文本。
+
+CREATE TABLE KS2_Customer (
+    KSCustomer_ID TEXT PRIMARY KEY,
+    PlatformID INTEGER NOT NULL DEFAULT 0,
+    PlatformCode TEXT NOT NULL DEFAULT '',
+    ReturnWarehouse TEXT NOT NULL DEFAULT '',
+    Customer_ID TEXT NOT NULL DEFAULT ''
+);
+
+-- KSCustomer_ID '' 为系统选项
+CREATE TABLE KS2_Options (
+    KSCustomer_ID TEXT NOT NULL DEFAULT '',
+    Name TEXT NOT NULL,
+    Data TEXT,
+    PRIMARY KEY (KSCustomer_ID, Name)
+);
+
+-- Status：0 待配货，1 已配货，2 已发货，6 关闭；OperatorStatusID：1 客服端打开，0 关闭
+CREATE TABLE KS2_RetailOrder (
+    RetailOrderID TEXT PRIMARY KEY,
+    KSCustomer_ID TEXT NOT NULL,
+    PlatformID INTEGER NOT NULL DEFAULT 0,
+    EOrderID TEXT NOT NULL,
+    EOrderStatus TEXT NOT NULL DEFAULT '',
+    OrderType TEXT NOT NULL DEFAULT '',
+    StoreID TEXT NOT NULL DEFAULT '',
+    OriginalStoreID TEXT NOT NULL DEFAULT '',
+    IsMerge INTEGER NOT NULL DEFAULT 0,
+    Status INTEGER NOT NULL DEFAULT 0,
+    OperatorStatusID INTEGER NOT NULL DEFAULT 1,
+    Warehouse_No TEXT NOT NULL DEFAULT '',
+    SplitRetailOrderID TEXT NOT NULL DEFAULT '',
+    DownloadTime TEXT,
+    SortTime TEXT
+);

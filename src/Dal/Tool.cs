@@ -1,0 +1,88 @@
+using System;
+using System.Data;
+using System.IO;
+using Microsoft.Data.Sqlite;
+using Torvoza.Core;
+
+namespace Kingshop.Dal
+{
+    /// <summary>
+    /// SQLite 数据库访问；参数依次命名为 @p0、@p1 ...
+    /// </summary>
+    public class Tool
+    {
+        /// <summary>
+        /// 由调用方设置，例如 "Data Source=kingshop.db"
+        /// </summary>
+        public static string ConnectionString;
+
+        /// <summary>
+        /// 用随程序发布的 Kingshop.sql 建表
+        /// </summary>
+        public static void CreateDatabase()
+        {
+            ExecuteSql(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Dal", "Kingshop.sql")));
+        }
+
+        public static DataTable GetTableALLData(string sql)
+        {
+            return Query(sql);
+        }
+
+        public static bool ExistsTable(string name)
+        {
+            return ConvertService.ConvertToInt(Scalar("SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name=@p0", name)) > 0;
+        }
+
+        public static DataTable Query(string sql, params object[] values)
+        {
+            return Run(sql, values, cmd =>
+            {
+                DataSet ds = new DataSet { EnforceConstraints = false };
+                DataTable dt = new DataTable();
+                ds.Tables.Add(dt);
+                using (var reader = cmd.ExecuteReader())
+                {
+                    dt.Load(reader);
+                }
+                foreach (DataColumn column in dt.Columns)
+                {
+                    column.ReadOnly = false;
+                }
+                return dt;
+            });
+        }
+
+        public static int ExecuteSql(string sql, params object[] values)
+        {
+            return Run(sql, values, cmd => cmd.ExecuteNonQuery());
+        }
+
+        public static object Scalar(string sql, params object[] values)
+        {
+            return Run(sql, values, cmd => cmd.ExecuteScalar());
+        }
+
+        private static T Run<T>(string sql, object[] values, Func<SqliteCommand, T> action)
+        {
+            try
+            {
+                using (var conn = new SqliteConnection(ConnectionString))
+                using (var cmd = conn.CreateCommand())
+                {
+                    conn.Open();
+                    cmd.CommandText = sql;
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        cmd.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+                    }
+                    return action(cmd);
+                }
+            }
+            catch (SqliteException ex)
+            {
+                throw new SqlMsgException(ex.Message, sql, ex);
+            }
+        }
+    }
+}

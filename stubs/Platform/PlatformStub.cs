@@ -1,0 +1,81 @@
+// Stand-in for every outside server the project talks to (the e-commerce platforms, the central
+// order service, the exchange service, BaiSon and the JD cloud service). Not the real servers:
+// it keeps its data in memory, loaded from a JSON file, and answers each method from that data
+// and the request. POST /{method} takes JSON and answers {"code":0|1,"message":"...","data":...};
+// GET /data shows the whole state.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Collections.Generic;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Platform
+{
+    public class PlatformStub
+    {
+        private readonly JObject _data;
+
+        public PlatformStub(JObject data)
+        {
+            _data = data;
+        }
+
+        /// <summary>
+        /// args: --urls http://127.0.0.1:PORT data.json (the data file last)
+        /// </summary>
+        public static WebApplication Start(string[] args)
+        {
+            var stub = new PlatformStub(Parse(File.ReadAllText(args[^1])));
+            var builder = WebApplication.CreateBuilder(args[..^1]);
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            var app = builder.Build();
+            app.MapGet("/data", () => Json(stub._data));
+            app.MapPost("/{method}", async (string method, HttpRequest request) =>
+            {
+                var body = Parse(await new StreamReader(request.Body).ReadToEndAsync());
+                lock (stub)
+                {
+                    return Json(stub.Handle(method, body));
+                }
+            });
+            app.StartAsync().Wait();
+            return app;
+        }
+
+        private static JObject Parse(string json)
+        {
+            return JObject.Load(new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None });
+        }
+
+        private static IResult Json(JToken token)
+        {
+            return Results.Text(token.ToString(Formatting.None), "application/json");
+        }
+
+        public JObject Handle(string method, JObject req)
+        {
+            switch (method)
+            {
+                case "GetOption":
+                    return _data["options"]?[(string)req["name"]] is JToken option ? Ok(option) : Error("没有配置 " + req["name"]);
+                default:
+                    return Error("未知方法 " + method);
+            }
+        }
+
+        private static JObject Ok(JToken data = null)
+        {
+            return new JObject { ["code"] = 0, ["message"] = "", ["data"] = data };
+        }
+
+        private static JObject Error(string message)
+        {
+            return new JObject { ["code"] = 1, ["message"] = message };
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Kingshop.Dal;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using Platform;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Kingshop.Tests
+{
+    /// <summary>
+    /// Each test: a fresh SQLite file built from the shipped schema; StartStub runs the platform
+    /// stand-in in-process on a free loopback port and points KS_ApiUrl at it.
+    /// </summary>
+    public abstract class TestBase : IDisposable
+    {
+        private WebApplication _stub;
+        private string _stubUrl;
+
+        protected TestBase()
+        {
+            Tool.ConnectionString = "Data Source=" + Path.GetTempFileName();
+            Tool.CreateDatabase();
+        }
+
+        /// <param name="json">the stub's data file (Newtonsoft syntax: single quotes allowed)</param>
+        protected void StartStub(string json)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, JObject.Parse(json).ToString());
+            _stub = PlatformStub.Start(new[] { "--urls", "http://127.0.0.1:0", file });
+            _stubUrl = _stub.Urls.First();
+            new KS2_Options().SaveSystemOptions("KS_ApiUrl", _stubUrl);
+        }
+
+        protected JObject StubData()
+        {
+            using (var http = new HttpClient())
+            {
+                return JObject.Parse(http.GetStringAsync(_stubUrl + "/data").Result);
+            }
+        }
+
+        protected static void Sql(string sql, params object[] values)
+        {
+            Tool.ExecuteSql(sql, values);
+        }
+
+        protected static DataTable Query(string sql, params object[] values)
+        {
+            return Tool.Query(sql, values);
+        }
+
+        public void Dispose()
+        {
+            _stub?.StopAsync().Wait();
+        }
+    }
+}
