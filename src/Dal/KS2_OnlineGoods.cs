@@ -5,6 +5,24 @@ namespace Kingshop.Dal
 {
     public class KS2_OnlineGoods
     {
+        /// <summary>
+        /// 保存线上商品，已有的更新条码
+        /// </summary>
+        public int SaveOnlineGoods(string ksCustomer_ID, string webGoodsNum, string webBarcodeNum, string barCode)
+        {
+            return Tool.ExecuteSql("INSERT INTO KS2_OnlineGoods (KSCustomer_ID, WebGoodsNum, WebBarcodeNum, BarCode) VALUES (@p0, @p1, @p2, @p3) " +
+                "ON CONFLICT (KSCustomer_ID, WebGoodsNum, WebBarcodeNum) DO UPDATE SET BarCode = excluded.BarCode", ksCustomer_ID, webGoodsNum ?? "", webBarcodeNum, barCode ?? "");
+        }
+
+        /// <summary>
+        /// 店铺线上商品及其条码在各仓库的库存合计
+        /// </summary>
+        public DataTable GetOnlineGoodsStock(string ksCustomer_ID)
+        {
+            return Tool.Query("SELECT g.WebGoodsNum, g.WebBarcodeNum, g.BarCode, IFNULL((SELECT SUM(s.Quantity) FROM KS2_Stock s WHERE s.BarCode = g.BarCode), 0) AS Quantity " +
+                "FROM KS2_OnlineGoods g WHERE g.KSCustomer_ID = @p0", ksCustomer_ID);
+        }
+
         public DataTable GetAllBarcodeByWebBarcodeNum(string ksCustomer_ID, string webBarcodeNum, string goodsNo, int platformID)
         {
             throw new NotImplementedException();

@@ -34,3 +34,33 @@ CREATE TABLE KS2_RetailOrder (
     DownloadTime TEXT,
     SortTime TEXT
 );
+
+CREATE TABLE KS2_OnlineGoods (
+    KSCustomer_ID TEXT NOT NULL,
+    WebGoodsNum TEXT NOT NULL DEFAULT '',
+    WebBarcodeNum TEXT NOT NULL,
+    BarCode TEXT NOT NULL DEFAULT '',
+    PRIMARY KEY (KSCustomer_ID, WebGoodsNum, WebBarcodeNum)
+);
+
+-- 套装条码 SuiteBarcode 由 Quantity 个 RelateBarcode 组成
+CREATE TABLE KS2_Suite (
+    SuiteBarcode TEXT NOT NULL,
+    RelateBarcode TEXT NOT NULL,
+    Quantity INTEGER NOT NULL DEFAULT 1
+);
+
+CREATE TABLE KS2_Stock (
+    Warehouse_No TEXT NOT NULL,
+    BarCode TEXT NOT NULL,
+    Quantity INTEGER NOT NULL DEFAULT 0,
+    PRIMARY KEY (Warehouse_No, BarCode)
+);
+
+CREATE TABLE KS2_StockLog (
+    KSCustomer_ID TEXT NOT NULL,
+    WebBarcodeNum TEXT NOT NULL,
+    BarCode TEXT NOT NULL,
+    Quantity INTEGER NOT NULL,
+    CreateTime TEXT NOT NULL
+);

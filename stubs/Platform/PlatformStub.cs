@@ -63,9 +63,61 @@ namespace Platform
             {
                 case "GetOption":
                     return _data["options"]?[(string)req["name"]] is JToken option ? Ok(option) : Error("没有配置 " + req["name"]);
+                case "goods.get":
+                    return Ok(new JArray(Find("goods", req)));
+                case "stock.update":
+                    return Update("goods", req, "WebBarcodeNum", "Quantity", "Quantity");
                 default:
                     return Error("未知方法 " + method);
             }
+        }
+
+        private JArray Items(string collection)
+        {
+            return (JArray)(_data[collection] ??= new JArray());
+        }
+
+        /// <summary>
+        /// The shop's records of a collection, filtered by whatever the request names: ids
+        /// (EOrderID), barcodes (BarCode), status (Status), from and to (Modified).
+        /// </summary>
+        private IEnumerable<JObject> Find(string collection, JObject req)
+        {
+            return Items(collection).Cast<JObject>().Where(x => (string)x["shop"] == (string)req["shop"]
+                && In(req["ids"], x["EOrderID"]) && In(req["barcodes"], x["BarCode"])
+                && (req["status"] == null || (string)x["Status"] == (string)req["status"])
+                && (req["from"] == null || Time(x["Modified"]) >= Time(req["from"]))
+                && (req["to"] == null || Time(x["Modified"]) <= Time(req["to"])));
+        }
+
+        private static bool In(JToken list, JToken value)
+        {
+            return list == null || !list.Any() || list.Any(v => (string)v == (string)value);
+        }
+
+        private static DateTime Time(JToken value)
+        {
+            return DateTime.Parse((string)value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Sets field on the shop's record whose key equals each item's key (from the item's
+        /// valueField); refuses the whole request when an item names a record it doesn't hold.
+        /// </summary>
+        private JObject Update(string collection, JObject req, string key, string valueField, string field)
+        {
+            var records = Find(collection, new JObject { ["shop"] = req["shop"] }).ToList();
+            var items = req["items"].Cast<JObject>().ToList();
+            var missing = items.Where(i => !records.Any(r => (string)r[key] == (string)i[key])).Select(i => (string)i[key]).ToList();
+            if (missing.Count > 0)
+            {
+                return Error("不存在：" + string.Join(",", missing));
+            }
+            foreach (var item in items)
+            {
+                records.First(r => (string)r[key] == (string)item[key])[field] = item[valueField];
+            }
+            return Ok();
         }
 
         private static JObject Ok(JToken data = null)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Kingshop.Dal;
+using Kingshop.Entity;
 using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 using Platform;
@@ -54,6 +55,23 @@ namespace Kingshop.Tests
         protected static DataTable Query(string sql, params object[] values)
         {
             return Tool.Query(sql, values);
+        }
+
+        protected static DataTable Table(string column, params string[] values)
+        {
+            var dt = new DataTable();
+            dt.Columns.Add(column);
+            foreach (var value in values)
+            {
+                dt.Rows.Add(value);
+            }
+            return dt;
+        }
+
+        protected static KSCustomerEx Shop(string id, int platformID = 1, string platformCode = "")
+        {
+            Sql("INSERT OR REPLACE INTO KS2_Customer (KSCustomer_ID, PlatformID, PlatformCode) VALUES (@p0, @p1, @p2)", id, platformID, platformCode);
+            return new KSCustomerEx { KSCustomer_ID = id, PlatformID = platformID, PlatformCode = platformCode };
         }
 
         public void Dispose()
