@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Kingshop.Entity;
 using Kingshop.IApi;
 
@@ -11,22 +12,32 @@ namespace Kingshop.Api
 
         public ApiResult Download(List<string> eOrderIDList)
         {
-            throw new NotImplementedException();
+            return Download(new { ids = eOrderIDList });
         }
 
         public ApiResult Download(DateTime timeFrom, DateTime timeTo)
         {
-            throw new NotImplementedException();
+            return Download(new { from = timeFrom, to = timeTo });
         }
 
         public ApiResult DownloadWaitSellerStockOutOrders(DateTime timeTo)
         {
-            throw new NotImplementedException();
+            return Download(new { status = "WAIT_SELLER_STOCK_OUT", to = timeTo });
         }
 
+        private ApiResult Download(object body)
+        {
+            return Call("orders.get", body, data => new Dal.KS2_RetailOrderProcess().SaveOnlineOrders(ksCustomerEx, data, null));
+        }
+
+        /// <summary>
+        /// 下载修改 SKU 通知，改待配货订单明细的条码
+        /// </summary>
         public ApiResult DownModifySkuNotify(DateTime dtBegin, DateTime dtEnd)
         {
-            throw new NotImplementedException();
+            var dal = new Dal.KS2_RetailOrderProcess();
+            return Call("modifysku.get", new { from = dtBegin, to = dtEnd }, data => data.Sum(notice =>
+                dal.ModifySku(ksCustomerEx.KSCustomer_ID, (string)notice["EOrderGoodsID"], (string)notice["WebBarcodeNum"])));
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Linq;
 using Kingshop.Entity;
+using Newtonsoft.Json.Linq;
 
 namespace Kingshop.Dal
 {
@@ -9,6 +11,52 @@ namespace Kingshop.Dal
     /// </summary>
     public class KS2_RetailOrderProcess
     {
+        /// <summary>
+        /// 店铺 @p0 线上商品 {0} 对应的条码，没有时为 ''
+        /// </summary>
+        internal const string BarCodeOf = "IFNULL((SELECT BarCode FROM KS2_OnlineGoods WHERE KSCustomer_ID = @p0 AND WebBarcodeNum = {0} LIMIT 1), '')";
+
+        /// <summary>
+        /// 保存平台订单：新订单生成零售单及明细（条码按线上商品对应），已有的只更新平台状态。
+        /// orderType 为 null 时取平台给的订单类型。
+        /// </summary>
+        public int SaveOnlineOrders(KSCustomerEx ksCustomerEx, JToken orders, string orderType)
+        {
+            foreach (JToken order in orders)
+            {
+                string eOrderID = (string)order["EOrderID"];
+                if (Tool.ExecuteSql("UPDATE KS2_RetailOrder SET EOrderStatus = @p2 WHERE KSCustomer_ID = @p0 AND EOrderID = @p1", ksCustomerEx.KSCustomer_ID, eOrderID, (string)order["Status"]) > 0)
+                {
+                    continue;
+                }
+                string retailOrderID = NewRetailOrderID();
+                Tool.ExecuteSql("INSERT INTO KS2_RetailOrder (RetailOrderID, KSCustomer_ID, PlatformID, EOrderID, EOrderStatus, OrderType, StoreID, OriginalStoreID, DownloadTime) " +
+                    "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)", retailOrderID, ksCustomerEx.KSCustomer_ID, ksCustomerEx.PlatformID, eOrderID, (string)order["Status"],
+                    orderType ?? (string)order["OrderType"] ?? "", (string)order["StoreID"] ?? "", (string)order["OriginalStoreID"] ?? "", DateTime.Now);
+                foreach (JToken line in order["Lines"])
+                {
+                    Tool.ExecuteSql("INSERT INTO KS2_RetailOrderGoods (RetailOrderID, EOrderID, EOrderGoodsID, BarCode, Quantity, DiscountPrice) " +
+                        "VALUES (@p1, @p2, @p3, " + string.Format(BarCodeOf, "@p4") + ", @p5, @p6)", ksCustomerEx.KSCustomer_ID, retailOrderID, eOrderID,
+                        (string)line["EOrderGoodsID"], (string)line["WebBarcodeNum"], (int)line["Quantity"], (decimal?)line["DiscountPrice"] ?? 0);
+                }
+            }
+            return orders.Count();
+        }
+
+        private static string NewRetailOrderID()
+        {
+            return "R" + Torvoza.Core.ConvertService.ConvertToInt(Tool.Scalar("SELECT IFNULL(MAX(rowid), 0) + 1 FROM KS2_RetailOrder")).ToString("D8");
+        }
+
+        /// <summary>
+        /// 修改待配货订单明细的条码
+        /// </summary>
+        public int ModifySku(string ksCustomer_ID, string eOrderGoodsID, string webBarcodeNum)
+        {
+            return Tool.ExecuteSql("UPDATE KS2_RetailOrderGoods SET BarCode = " + string.Format(BarCodeOf, "@p2") + " WHERE EOrderGoodsID = @p1 " +
+                "AND RetailOrderID IN (SELECT RetailOrderID FROM KS2_RetailOrder WHERE KSCustomer_ID = @p0 AND Status = 0)", ksCustomer_ID, eOrderGoodsID, webBarcodeNum);
+        }
+
         public DataTable GetAutoPostRetailOrder()
         {
             throw new NotImplementedException();

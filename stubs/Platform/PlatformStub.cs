@@ -67,6 +67,10 @@ namespace Platform
                     return Ok(new JArray(Find("goods", req)));
                 case "stock.update":
                     return Update("goods", req, "WebBarcodeNum", "Quantity", "Quantity");
+                case "orders.get":
+                    return Ok(new JArray(Find("orders", req)));
+                case "modifysku.get":
+                    return Ok(new JArray(Find("modifysku", req)));
                 default:
                     return Error("未知方法 " + method);
             }
