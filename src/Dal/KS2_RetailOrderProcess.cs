@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Kingshop.Entity;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Torvoza.Core;
 
 namespace Kingshop.Dal
 {
@@ -45,7 +48,7 @@ namespace Kingshop.Dal
 
         private static string NewRetailOrderID()
         {
-            return "R" + Torvoza.Core.ConvertService.ConvertToInt(Tool.Scalar("SELECT IFNULL(MAX(rowid), 0) + 1 FROM KS2_RetailOrder")).ToString("D8");
+            return "R" + ConvertService.ConvertToInt(Tool.Scalar("SELECT IFNULL(MAX(rowid), 0) + 1 FROM KS2_RetailOrder")).ToString("D8");
         }
 
         /// <summary>
@@ -59,42 +62,94 @@ namespace Kingshop.Dal
 
         public DataTable GetAutoPostRetailOrder()
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT RetailOrderID FROM KS2_RetailOrder WHERE Status = 0 AND OrderType = ''");
         }
 
+        /// <summary>
+        /// 配货：一个仓库库存够整单的配到该仓库；否则各明细都有仓库够的，提议拆单（Code -1，Message 为拆单数据 JSON）
+        /// </summary>
         public ResultDataTable AutoSortingRetailOrder(DataTable dtRetailOrderID, string userNo)
         {
-            throw new NotImplementedException();
+            var splitRetailOrders = new List<List<KS2_RetailOrderInfo>>();
+            DataTable dtResult = new DataTable();
+            dtResult.Columns.Add("RetailOrderID");
+            dtResult.Columns.Add("SubMsg");
+            foreach (DataRow dr in dtRetailOrderID.Rows)
+            {
+                string retailOrderID = ConvertService.ConvertToString(dr["RetailOrderID"]);
+                Sorting(retailOrderID, false, splitRetailOrders, out string subMsg);
+                dtResult.Rows.Add(retailOrderID, subMsg);
+            }
+            return new ResultDataTable
+            {
+                Code = splitRetailOrders.Count > 0 ? -1 : 1,
+                Message = splitRetailOrders.Count > 0 ? JsonConvert.SerializeObject(splitRetailOrders) : "",
+                Result = dtResult
+            };
         }
 
         public void UpdateRetailOrderStatusByRetailOrderID(string retailOrderID, int status)
         {
-            throw new NotImplementedException();
+            Tool.ExecuteSql("UPDATE KS2_RetailOrder SET Status = @p1 WHERE RetailOrderID = @p0", retailOrderID, status);
         }
 
         public string AutoSortingJITXRetailOrder()
         {
-            throw new NotImplementedException();
+            return SortingWaiting("JITX", false);
         }
 
+        /// <summary>
+        /// 自提订单配到自己的门店
+        /// </summary>
         public string AutoSortingOwnPickRetailOrder()
         {
-            throw new NotImplementedException();
+            return SortingWaiting("OwnPick", true);
         }
 
+        /// <summary>
+        /// 同一订单既有有条码又有无条码的明细时，无条码的明细拆到新的待配货零售单
+        /// </summary>
         public void AutoSplitNoBarCodeRetailOrder(string strKSCustomer_ID, DateTime dateBegin, DateTime dateEnd)
         {
-            throw new NotImplementedException();
+            DataTable dt = Tool.Query("SELECT RetailOrderID FROM KS2_RetailOrder r WHERE KSCustomer_ID = @p0 AND Status = 0 AND DownloadTime BETWEEN @p1 AND @p2 " +
+                "AND EXISTS (SELECT 1 FROM KS2_RetailOrderGoods g WHERE g.RetailOrderID = r.RetailOrderID AND g.BarCode = '') " +
+                "AND EXISTS (SELECT 1 FROM KS2_RetailOrderGoods g WHERE g.RetailOrderID = r.RetailOrderID AND g.BarCode <> '')", strKSCustomer_ID, dateBegin, dateEnd);
+            foreach (DataRow dr in dt.Rows)
+            {
+                string newRetailOrderID = NewRetailOrderID();
+                Tool.ExecuteSql("INSERT INTO KS2_RetailOrder (RetailOrderID, KSCustomer_ID, PlatformID, EOrderID, EOrderStatus, OrderType, StoreID, OriginalStoreID, IsMerge, SplitRetailOrderID, DownloadTime) " +
+                    "SELECT @p1, KSCustomer_ID, PlatformID, EOrderID, EOrderStatus, OrderType, StoreID, OriginalStoreID, IsMerge, RetailOrderID, DownloadTime FROM KS2_RetailOrder WHERE RetailOrderID = @p0", dr["RetailOrderID"], newRetailOrderID);
+                Tool.ExecuteSql("UPDATE KS2_RetailOrderGoods SET RetailOrderID = @p1 WHERE RetailOrderID = @p0 AND BarCode = ''", dr["RetailOrderID"], newRetailOrderID);
+            }
         }
 
+        /// <summary>
+        /// 表0：给定零售单中这些平台的、已配货且 fieldName 标志仍为 0 的订单；表1：其明细
+        /// </summary>
         public DataSet GetNoSplitAndNoMergeOrder(DataTable dtRetailOrderID, int[] platformIDs, string fieldName)
         {
-            throw new NotImplementedException();
+            var ids = dtRetailOrderID.AsEnumerable().Select(dr => ConvertService.ConvertToString(dr["RetailOrderID"])).ToList();
+            DataTable dtOrder = Tool.Query("SELECT RetailOrderID, EOrderID, IsMerge, OperatorStatusID, PlatformID, KSCustomer_ID FROM KS2_RetailOrder WHERE Status = 1 AND " + fieldName + " = 0");
+            foreach (DataRow dr in dtOrder.Select())
+            {
+                if (!ids.Contains(ConvertService.ConvertToString(dr["RetailOrderID"])) || !platformIDs.Contains(ConvertService.ConvertToInt(dr["PlatformID"])))
+                {
+                    dtOrder.Rows.Remove(dr);
+                }
+            }
+            DataTable dtGoods = Tool.Query("SELECT g.RetailOrderID, g.EOrderID, g.EOrderGoodsID, g.Quantity FROM KS2_RetailOrderGoods g JOIN KS2_RetailOrder r ON r.RetailOrderID = g.RetailOrderID WHERE r.Status = 1 AND r." + fieldName + " = 0");
+            dtGoods.DataSet.Tables.Remove(dtGoods);
+            dtGoods.TableName = "Goods";
+            dtOrder.DataSet.Tables.Add(dtGoods);
+            return dtOrder.DataSet;
         }
 
         public void UpdateUpdateTraceBatchRecordSendStatus(DataTable dtOrder, string fieldName)
         {
-            throw new NotImplementedException();
+            foreach (DataRow dr in dtOrder.Rows)
+            {
+                Tool.ExecuteSql("UPDATE KS2_RetailOrder SET " + fieldName + " = 1 WHERE RetailOrderID = @p0", dr["RetailOrderID"]);
+            }
         }
 
         public DataTable GetBarCodeByDownloadTime(DateTime bTime, DateTime eTime)
@@ -175,6 +230,77 @@ namespace Kingshop.Dal
         public string ReturnRetailOrder(DataSet dsRetailOrder, string userNo)
         {
             throw new NotImplementedException();
+        }
+
+        private string SortingWaiting(string orderType, bool isOwnStore)
+        {
+            DataTable dt = Tool.Query("SELECT RetailOrderID FROM KS2_RetailOrder WHERE Status = 0 AND OrderType = @p0", orderType);
+            int sorted = dt.AsEnumerable().Count(dr => Sorting(ConvertService.ConvertToString(dr["RetailOrderID"]), isOwnStore, null, out _));
+            return string.Format("配货成功{0}个，未配货{1}个", sorted, dt.Rows.Count - sorted);
+        }
+
+        /// <summary>
+        /// 一单配货；splitRetailOrders 为 null 时不拆单
+        /// </summary>
+        private bool Sorting(string retailOrderID, bool isOwnStore, List<List<KS2_RetailOrderInfo>> splitRetailOrders, out string subMsg)
+        {
+            DataTable dtOrder = Tool.Query("SELECT KSCustomer_ID, EOrderID, StoreID FROM KS2_RetailOrder WHERE RetailOrderID = @p0 AND Status = 0", retailOrderID);
+            DataTable dtGoods = Tool.Query("SELECT EOrderGoodsID, BarCode, Quantity FROM KS2_RetailOrderGoods WHERE RetailOrderID = @p0", retailOrderID);
+            if (dtOrder.Rows.Count == 0 || dtGoods.Rows.Count == 0)
+            {
+                subMsg = "不是待配货的订单";
+                return false;
+            }
+            if (dtGoods.Select("BarCode = ''").Length > 0)
+            {
+                subMsg = "存在没有条码的商品";
+                return false;
+            }
+            var stock = new Dictionary<(string, string), int>();
+            foreach (DataRow dr in Tool.Query("SELECT Warehouse_No, BarCode, Quantity FROM KS2_Stock WHERE Quantity > 0 AND (@p0 IS NULL OR Warehouse_No = @p0) ORDER BY Warehouse_No",
+                isOwnStore ? dtOrder.Rows[0]["StoreID"] : null).Rows)
+            {
+                stock[(ConvertService.ConvertToString(dr["Warehouse_No"]), ConvertService.ConvertToString(dr["BarCode"]))] = ConvertService.ConvertToInt(dr["Quantity"]);
+            }
+            var warehouses = stock.Keys.Select(k => k.Item1).Distinct().ToList();
+            var lines = dtGoods.AsEnumerable().Select(dr => new KS2_RetailOrderGoodsInfo { EOrderGoodsID = ConvertService.ConvertToString(dr["EOrderGoodsID"]), BarCode = ConvertService.ConvertToString(dr["BarCode"]), Quantity = ConvertService.ConvertToInt(dr["Quantity"]) }).ToList();
+            int Available(string warehouse, string barCode) => stock.TryGetValue((warehouse, barCode), out int quantity) ? quantity : 0;
+
+            string warehouse_No = warehouses.FirstOrDefault(w => lines.GroupBy(l => l.BarCode).All(g => Available(w, g.Key) >= g.Sum(l => l.Quantity)));
+            if (warehouse_No != null)
+            {
+                foreach (var line in lines)
+                {
+                    Tool.ExecuteSql("UPDATE KS2_Stock SET Quantity = Quantity - @p2 WHERE Warehouse_No = @p0 AND BarCode = @p1", warehouse_No, line.BarCode, line.Quantity);
+                }
+                Tool.ExecuteSql("UPDATE KS2_RetailOrder SET Status = 1, Warehouse_No = @p1, SortTime = @p2 WHERE RetailOrderID = @p0", retailOrderID, warehouse_No, DateTime.Now);
+                subMsg = "配货成功，仓库" + warehouse_No;
+                return true;
+            }
+            if (splitRetailOrders != null)
+            {
+                var parts = new Dictionary<string, List<KS2_RetailOrderGoodsInfo>>();
+                foreach (var line in lines)
+                {
+                    string w = warehouses.FirstOrDefault(x => Available(x, line.BarCode) >= line.Quantity);
+                    if (w == null)
+                    {
+                        break;
+                    }
+                    stock[(w, line.BarCode)] -= line.Quantity;
+                    parts.TryAdd(w, new List<KS2_RetailOrderGoodsInfo>());
+                    parts[w].Add(line);
+                }
+                if (parts.Values.Sum(p => p.Count) == lines.Count)
+                {
+                    string ksCustomer_ID = ConvertService.ConvertToString(dtOrder.Rows[0]["KSCustomer_ID"]), eOrderID = ConvertService.ConvertToString(dtOrder.Rows[0]["EOrderID"]);
+                    splitRetailOrders.Add(parts.Values.Select(p => new KS2_RetailOrderInfo { KSCustomer_ID = ksCustomer_ID, EOrderID = eOrderID, RetailOrderID = retailOrderID, SplitRetailOrderID = retailOrderID, KS2_RetailOrderGoods = p }).ToList());
+                    subMsg = "库存分布在多个仓库，需拆单";
+                    return false;
+                }
+            }
+            subMsg = "库存不足";
+            return false;
         }
     }
 }

@@ -32,7 +32,10 @@ CREATE TABLE KS2_RetailOrder (
     Warehouse_No TEXT NOT NULL DEFAULT '',
     SplitRetailOrderID TEXT NOT NULL DEFAULT '',
     DownloadTime TEXT,
-    SortTime TEXT
+    SortTime TEXT,
+    -- 抖店轨迹已回传（配货中 / 已签收）
+    XiaoDian INTEGER NOT NULL DEFAULT 0,
+    XiaoDianSigned INTEGER NOT NULL DEFAULT 0
 );
 
 CREATE TABLE KS2_OnlineGoods (
@@ -78,4 +81,10 @@ CREATE TABLE KS2_RetailOrderGoods (
     Quantity INTEGER NOT NULL DEFAULT 0,
     DiscountPrice NUMERIC NOT NULL DEFAULT 0,
     ReturnQuantity INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE KS2_OrderTraceLog (
+    EOrderID TEXT NOT NULL,
+    Status INTEGER NOT NULL,
+    RecordTime TEXT NOT NULL
 );

@@ -71,6 +71,13 @@ namespace Platform
                     return Ok(new JArray(Find("orders", req)));
                 case "modifysku.get":
                     return Ok(new JArray(Find("modifysku", req)));
+                case "central.split":
+                    return Keep("splits", req, Order(req, req["orderId"]) is JObject order && req["splitData"].SelectMany(p => p["goodsDetailData"])
+                        .GroupBy(g => (string)g["subOnlineOrderId"]).All(g => order["Lines"].Any(l => (string)l["EOrderGoodsID"] == g.Key && g.Sum(x => (int)x["quantity"]) <= (int)l["Quantity"])),
+                        "拆单与订单 " + req["orderId"] + " 的明细不符");
+                case "xiaodian.trace.batch.record":
+                    var unknown = req["trace_list"].Where(t => Order(req, t["order_id"]) == null).Select(t => (string)t["order_id"]).ToList();
+                    return Keep("traces", req, unknown.Count == 0, "订单不存在：" + string.Join(",", unknown));
                 default:
                     return Error("未知方法 " + method);
             }
@@ -92,6 +99,24 @@ namespace Platform
                 && (req["status"] == null || (string)x["Status"] == (string)req["status"])
                 && (req["from"] == null || Time(x["Modified"]) >= Time(req["from"]))
                 && (req["to"] == null || Time(x["Modified"]) <= Time(req["to"])));
+        }
+
+        private JObject Order(JObject req, JToken eOrderID)
+        {
+            return Find("orders", new JObject { ["shop"] = req["shop"], ["ids"] = new JArray(eOrderID) }).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Keeps the request in a collection when it is acceptable, else refuses it.
+        /// </summary>
+        private JObject Keep(string collection, JObject req, bool acceptable, string message)
+        {
+            if (!acceptable)
+            {
+                return Error(message);
+            }
+            Items(collection).Add(req);
+            return Ok();
         }
 
         private static bool In(JToken list, JToken value)

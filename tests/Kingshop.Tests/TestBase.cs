@@ -74,6 +74,24 @@ namespace Kingshop.Tests
             return new KSCustomerEx { KSCustomer_ID = id, PlatformID = platformID, PlatformCode = platformCode };
         }
 
+        /// <param name="lines">"EOrderGoodsID:BarCode:Quantity[:DiscountPrice]" separated by spaces</param>
+        protected static void Order(string retailOrderID, string shop, string eOrderID, string lines, int status = 0, string warehouse = "", string orderType = "", string storeID = "")
+        {
+            Sql("INSERT INTO KS2_RetailOrder (RetailOrderID, KSCustomer_ID, PlatformID, EOrderID, Status, Warehouse_No, OrderType, StoreID, DownloadTime, SortTime) " +
+                "VALUES (@p0, @p1, IFNULL((SELECT PlatformID FROM KS2_Customer WHERE KSCustomer_ID = @p1), 0), @p2, @p3, @p4, @p5, @p6, @p7, @p7)", retailOrderID, shop, eOrderID, status, warehouse, orderType, storeID, DateTime.Now);
+            foreach (var line in lines.Split(' '))
+            {
+                var f = line.Split(':');
+                Sql("INSERT INTO KS2_RetailOrderGoods (RetailOrderID, EOrderID, EOrderGoodsID, BarCode, Quantity, DiscountPrice) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
+                    retailOrderID, eOrderID, f[0], f[1], int.Parse(f[2]), f.Length > 3 ? decimal.Parse(f[3]) : 0);
+            }
+        }
+
+        protected static object Value(string sql, params object[] values)
+        {
+            return Tool.Scalar(sql, values);
+        }
+
         public void Dispose()
         {
             _stub?.StopAsync().Wait();

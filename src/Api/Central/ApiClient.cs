@@ -1,5 +1,7 @@
 using System;
 using Kingshop.Entity;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Kingshop.Api.Central
 {
@@ -10,14 +12,25 @@ namespace Kingshop.Api.Central
     {
         public ApiClient(KSCustomerEx ksCustomerEx) : base(ksCustomerEx) { }
 
+        /// <summary>
+        /// 拆单，返回应答原文
+        /// </summary>
         public string SplitForDeliverySend(UpdateStatusSplitRequest request, ref string sendMessage)
         {
-            throw new NotImplementedException();
+            sendMessage = JsonConvert.SerializeObject(request);
+            return Post("central.split", request).ToString();
         }
 
+        /// <summary>
+        /// 抖店配货单轨迹批量回传，失败抛异常
+        /// </summary>
         public void XiaoDianTraceBatchRecord(XiaoDianTraceBatchRecordRequest request)
         {
-            throw new NotImplementedException();
+            JObject answer = Post("xiaodian.trace.batch.record", request);
+            if (!IsSuccess(answer))
+            {
+                throw new Exception((string)answer["message"]);
+            }
         }
     }
 }
