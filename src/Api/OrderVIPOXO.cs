@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Linq;
 using Kingshop.Entity;
 
 namespace Kingshop.Api
@@ -10,9 +12,21 @@ namespace Kingshop.Api
     {
         public OrderVIPOXO(KSCustomerEx ksCustomerEx) : base(ksCustomerEx) { }
 
+        /// <summary>
+        /// 配货已满 OutStockTime 小时的 OXO 订单出库，平台接受的置为已发货
+        /// </summary>
         public ApiResult ExecOuStock(int OutStockTime)
         {
-            throw new NotImplementedException();
+            DataTable items = Dal.Tool.Query("SELECT EOrderID FROM KS2_RetailOrder WHERE KSCustomer_ID = @p0 AND OrderType = 'OXO' AND Status = 1 AND SortTime <= @p1",
+                ksCustomerEx.KSCustomer_ID, DateTime.Now.AddHours(-OutStockTime));
+            DataTable dtResult = PostItems("vip.oxo.outstock", items);
+            if (dtResult == null)
+            {
+                return new ApiResult { Code = 0, Message = "唯品会OXO出库调用失败" };
+            }
+            int shipped = dtResult.AsEnumerable().Count(dr => (bool)dr["IsSuccess"] &&
+                Dal.Tool.ExecuteSql("UPDATE KS2_RetailOrder SET Status = 2 WHERE KSCustomer_ID = @p0 AND EOrderID = @p1 AND OrderType = 'OXO'", ksCustomerEx.KSCustomer_ID, dr["EOrderID"]) > 0);
+            return new ApiResult { Code = 1, Message = string.Format("出库成功{0}个，失败{1}个", shipped, items.Rows.Count - shipped) };
         }
     }
 }

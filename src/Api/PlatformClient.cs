@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Net.Http;
 using System.Text;
 using Kingshop.Entity;
@@ -57,6 +58,15 @@ namespace Kingshop.Api
                 return new ApiResult { Code = 0, Message = (string)answer["message"] };
             }
             return new ApiResult { Code = 1, Message = handle(answer["data"]).ToString() };
+        }
+
+        /// <summary>
+        /// 逐条应答的调用：返回平台对每条的结果（键, IsSuccess, Msg）；调用失败时为 null
+        /// </summary>
+        protected DataTable PostItems(string method, DataTable items)
+        {
+            JObject answer = Post(method, new { items });
+            return IsSuccess(answer) ? answer["data"].ToObject<DataTable>() : null;
         }
     }
 }

@@ -154,17 +154,30 @@ namespace Kingshop.Dal
 
         public DataTable GetBarCodeByDownloadTime(DateTime bTime, DateTime eTime)
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT DISTINCT g.BarCode FROM KS2_RetailOrderGoods g JOIN KS2_RetailOrder r ON r.RetailOrderID = g.RetailOrderID " +
+                "WHERE r.DownloadTime BETWEEN @p0 AND @p1 AND g.BarCode <> '' ORDER BY g.BarCode", bTime, eTime);
         }
 
+        /// <summary>
+        /// 店铺已配货、未反馈唯品会从仓的 JITX 订单
+        /// </summary>
         public DataSet ConfirmWaitDeliveryOrder(string ksCustomer_ID)
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT RetailOrderID, EOrderID, Warehouse_No FROM KS2_RetailOrder WHERE KSCustomer_ID = @p0 AND OrderType = 'JITX' AND Status = 1 AND IsJitXConfirmed = 0", ksCustomer_ID).DataSet;
         }
 
+        /// <summary>
+        /// 唯品会接受的从仓反馈记为已反馈
+        /// </summary>
         public void UpdateJitXWaitDeliveryOrder(DataSet dsFeedback)
         {
-            throw new NotImplementedException();
+            foreach (DataRow dr in dsFeedback.Tables[0].Rows)
+            {
+                if (ConvertService.ConvertToBool(dr["IsSuccess"]))
+                {
+                    Tool.ExecuteSql("UPDATE KS2_RetailOrder SET IsJitXConfirmed = 1 WHERE EOrderID = @p0 AND OrderType = 'JITX'", dr["EOrderID"]);
+                }
+            }
         }
 
         public DataTable GetNeedRestoreRetailOrder()

@@ -33,6 +33,9 @@ CREATE TABLE KS2_RetailOrder (
     SplitRetailOrderID TEXT NOT NULL DEFAULT '',
     DownloadTime TEXT,
     SortTime TEXT,
+    -- 唯品会 JITX：改仓后的仓库，已反馈从仓
+    VipWarehouse TEXT NOT NULL DEFAULT '',
+    IsJitXConfirmed INTEGER NOT NULL DEFAULT 0,
     -- 抖店轨迹已回传（配货中 / 已签收）
     XiaoDian INTEGER NOT NULL DEFAULT 0,
     XiaoDianSigned INTEGER NOT NULL DEFAULT 0

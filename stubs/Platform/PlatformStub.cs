@@ -78,6 +78,13 @@ namespace Platform
                 case "xiaodian.trace.batch.record":
                     var unknown = req["trace_list"].Where(t => Order(req, t["order_id"]) == null).Select(t => (string)t["order_id"]).ToList();
                     return Keep("traces", req, unknown.Count == 0, "订单不存在：" + string.Join(",", unknown));
+                case "vip.jitx.orders.get":
+                    return Ok(new JArray(Find("orders", req).Where(o => (string)o["OrderType"] == "JITX")));
+                case "vip.jitx.changewarehouse.get":
+                    return Ok(new JArray(Find("changewarehouse", req)));
+                case "vip.oxo.outstock":
+                case "vip.jitx.feedback":
+                    return PerItem(method, req, "EOrderID", id => Order(req, id) != null);
                 default:
                     return Error("未知方法 " + method);
             }
@@ -117,6 +124,24 @@ namespace Platform
             }
             Items(collection).Add(req);
             return Ok();
+        }
+
+        /// <summary>
+        /// Answers each item (key, IsSuccess, Msg), keeping those it accepts.
+        /// </summary>
+        private JObject PerItem(string collection, JObject req, string key, Func<JToken, bool> held)
+        {
+            var answers = new JArray();
+            foreach (var item in req["items"])
+            {
+                bool accepted = held(item[key]);
+                if (accepted)
+                {
+                    Items(collection).Add(item);
+                }
+                answers.Add(new JObject { [key] = item[key], ["IsSuccess"] = accepted, ["Msg"] = accepted ? "" : "不存在 " + item[key] });
+            }
+            return Ok(answers);
         }
 
         private static bool In(JToken list, JToken value)

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using Kingshop.Entity;
 
 namespace Kingshop.Api.VIP
@@ -8,19 +9,32 @@ namespace Kingshop.Api.VIP
     {
         public Order(KSCustomerEx ksCustomerEx) : base(ksCustomerEx) { }
 
+        /// <summary>
+        /// 下载 JITX 订单，与订单下载同样保存
+        /// </summary>
         public ApiResult DownloadwaitDeliveryOrders(DateTime timeFrom, DateTime timeTo)
         {
-            throw new NotImplementedException();
+            return Call("vip.jitx.orders.get", new { from = timeFrom, to = timeTo }, data => new Dal.KS2_RetailOrderProcess().SaveOnlineOrders(ksCustomerEx, data, "JITX"));
         }
 
+        /// <summary>
+        /// 下载改仓申请，记下 JITX 订单的新仓库
+        /// </summary>
         public ApiResult DownloadJitXChangeWarehouseApply(DateTime timeFrom, DateTime timeTo)
         {
-            throw new NotImplementedException();
+            return Call("vip.jitx.changewarehouse.get", new { from = timeFrom, to = timeTo }, data => data.Sum(apply =>
+                Dal.Tool.ExecuteSql("UPDATE KS2_RetailOrder SET VipWarehouse = @p2 WHERE KSCustomer_ID = @p0 AND EOrderID = @p1 AND OrderType = 'JITX'",
+                    ksCustomerEx.KSCustomer_ID, (string)apply["EOrderID"], (string)apply["NewWarehouse"])));
         }
 
+        /// <summary>
+        /// 反馈从仓，返回每单结果（EOrderID, IsSuccess, Msg）
+        /// </summary>
         public DataSet FeedbackJITXWaitResult(DataSet dsJITX)
         {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet();
+            ds.Tables.Add(PostItems("vip.jitx.feedback", dsJITX.Tables[0]) ?? new DataTable());
+            return ds;
         }
     }
 }
