@@ -36,6 +36,8 @@ CREATE TABLE KS2_RetailOrder (
     -- 唯品会 JITX：改仓后的仓库，已反馈从仓
     VipWarehouse TEXT NOT NULL DEFAULT '',
     IsJitXConfirmed INTEGER NOT NULL DEFAULT 0,
+    -- 奇门全链路最后推送的状态
+    FullLinkStatus INTEGER NOT NULL DEFAULT -1,
     -- 抖店轨迹已回传（配货中 / 已签收）
     XiaoDian INTEGER NOT NULL DEFAULT 0,
     XiaoDianSigned INTEGER NOT NULL DEFAULT 0
@@ -90,4 +92,14 @@ CREATE TABLE KS2_OrderTraceLog (
     EOrderID TEXT NOT NULL,
     Status INTEGER NOT NULL,
     RecordTime TEXT NOT NULL
+);
+
+-- 第三方平台日志（用户查看订单时写入），IsUpload 已上传
+CREATE TABLE KS2_SafeLog (
+    KSCustomer_ID TEXT NOT NULL,
+    PlatformID INTEGER NOT NULL,
+    EOrderID TEXT NOT NULL DEFAULT '',
+    Operation TEXT NOT NULL DEFAULT '',
+    CreateTime TEXT NOT NULL,
+    IsUpload INTEGER NOT NULL DEFAULT 0
 );

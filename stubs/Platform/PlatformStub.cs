@@ -85,6 +85,12 @@ namespace Platform
                 case "vip.oxo.outstock":
                 case "vip.jitx.feedback":
                     return PerItem(method, req, "EOrderID", id => Order(req, id) != null);
+                case "qimen.fulllink":
+                    return Update("orders", req, "EOrderID", "Status", "FullLinkStatus");
+                case "qimen.tradeuser.add":
+                    return Keep("tradeusers", req, !Items("tradeusers").Any(u => (string)u["shop"] == (string)req["shop"]), "用户已存在");
+                case "safelog.upload":
+                    return Keep("safelogs", req, true, "");
                 default:
                     return Error("未知方法 " + method);
             }
