@@ -48,6 +48,14 @@ namespace Kingshop.Api
         }
 
         /// <summary>
+        /// 成功时为空，失败时为平台消息
+        /// </summary>
+        protected static string ErrorMessage(JObject answer)
+        {
+            return IsSuccess(answer) ? "" : (string)answer["message"];
+        }
+
+        /// <summary>
         /// 成功时交给 handle 处理 data，返回 Code 1 及其处理条数；失败返回 Code 0 及平台消息
         /// </summary>
         protected ApiResult Call(string method, object body, Func<JToken, int> handle)

@@ -180,44 +180,84 @@ namespace Kingshop.Dal
             }
         }
 
+        /// <summary>
+        /// 已配货、明细有未关闭退款的订单
+        /// </summary>
         public DataTable GetNeedRestoreRetailOrder()
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT r.RetailOrderID, r.Warehouse_No, MAX(f.Reason) AS ProRemark FROM KS2_RetailOrder r JOIN KS2_RetailOrderGoods g ON g.RetailOrderID = r.RetailOrderID " +
+                "JOIN KS2_OnlineRefund f ON f.EOrderGoodsID = g.EOrderGoodsID WHERE r.Status = 1 AND f.Status <> 'CLOSED' GROUP BY r.RetailOrderID, r.Warehouse_No");
         }
 
+        /// <summary>
+        /// 已配货、有品牌特卖退款通知的订单
+        /// </summary>
         public DataTable GetNeedRestoreRetailOrderByIntentRefund()
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT r.RetailOrderID, r.Warehouse_No, MAX(a.Reason) AS ProRemark FROM KS2_RetailOrder r JOIN KS2_AgIntentRefund a ON a.EOrderID = r.EOrderID AND a.KSCustomer_ID = r.KSCustomer_ID " +
+                "WHERE r.Status = 1 GROUP BY r.RetailOrderID, r.Warehouse_No");
         }
 
+        /// <summary>
+        /// 店铺已配货、平台交易已关闭的订单
+        /// </summary>
         public DataTable GetAutoRestoreOrder(string strKSCustomer_ID)
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT RetailOrderID, Warehouse_No, EOrderStatus AS ProRemark FROM KS2_RetailOrder WHERE KSCustomer_ID = @p0 AND Status = 1 AND EOrderStatus = 'TRADE_CLOSED'", strKSCustomer_ID);
         }
 
+        /// <summary>
+        /// 关闭客服端订单
+        /// </summary>
         public void UpdateOrderCloseOperatorStatusByRetailOrderId(string strKSCustomer_ID, DataTable dtRetailOrder)
         {
-            throw new NotImplementedException();
+            foreach (DataRow dr in dtRetailOrder.Rows)
+            {
+                Tool.ExecuteSql("UPDATE KS2_RetailOrder SET OperatorStatusID = 0 WHERE RetailOrderID = @p0 AND KSCustomer_ID = @p1", dr["RetailOrderID"], strKSCustomer_ID);
+            }
         }
 
         public void InsertRetailOrderRemarkLog(string retailOrderID, string remark, string userNo, int type)
         {
-            throw new NotImplementedException();
+            Tool.ExecuteSql("INSERT INTO KS2_RetailOrderRemarkLog (RetailOrderID, Remark, UserNo, Type, CreateTime) VALUES (@p0, @p1, @p2, @p3, @p4)", retailOrderID, remark, userNo, type, DateTime.Now);
         }
 
+        /// <summary>
+        /// 配货超过系统选项 KS2_AutoRefuseHours 小时未发货的订单（未设置时没有）
+        /// </summary>
         public DataSet GetAutoRefuseOrder()
         {
-            throw new NotImplementedException();
+            int hours = ConvertService.ConvertToInt(new KS2_Options().GetOptionsData("KS2_AutoRefuseHours"));
+            return Tool.Query("SELECT RetailOrderID AS RetailOrderId, @p2 AS Reason, '' AS Remark, Warehouse_No FROM KS2_RetailOrder WHERE Status = 1 AND @p0 > 0 AND SortTime < @p1",
+                hours, DateTime.Now.AddHours(-hours), "超时未发货").DataSet;
         }
 
+        /// <summary>
+        /// 拒单：所有订单都须已配货，否则一单也不拒
+        /// </summary>
         public static ApiResult RefuseOrder(DataTable dtRefuse, string userNo, bool isCallApi)
         {
-            throw new NotImplementedException();
+            var notSorted = dtRefuse.AsEnumerable().Select(dr => ConvertService.ConvertToString(dr["RetailOrderId"]).Trim())
+                .Where(id => ConvertService.ConvertToInt(Tool.Scalar("SELECT Status FROM KS2_RetailOrder WHERE RetailOrderID = @p0", id)) != 1).ToList();
+            if (notSorted.Count > 0)
+            {
+                return new ApiResult { Code = -1, Message = "订单" + string.Join(",", notSorted) + "不是已配货状态，不能拒单" };
+            }
+            foreach (DataRow dr in dtRefuse.Rows)
+            {
+                new KS2_RetailOrderProcess().InsertRetailOrderRemarkLog(ConvertService.ConvertToString(dr["RetailOrderId"]).Trim(),
+                    (ConvertService.ConvertToString(dr["Reason"]) + " " + ConvertService.ConvertToString(dr["Remark"])).Trim(), userNo, 2);
+            }
+            return new ApiResult { Code = 1, Message = "拒单成功" };
         }
 
+        /// <summary>
+        /// 关闭零售单及客服端订单；成功时 Message 为空
+        /// </summary>
         public ApiResult CloseRetailOrderByID(string retailOrderID, string userNo)
         {
-            throw new NotImplementedException();
+            int rows = Tool.ExecuteSql("UPDATE KS2_RetailOrder SET Status = 6, OperatorStatusID = 0 WHERE RetailOrderID = @p0", retailOrderID);
+            return new ApiResult { Code = rows, Message = rows > 0 ? "" : "零售单" + retailOrderID + "不存在" };
         }
 
         public DataTable GetRelateRetailOrderDataByEOrderGoodsID(DataTable dtOnlineRefund)

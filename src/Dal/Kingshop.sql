@@ -103,3 +103,41 @@ CREATE TABLE KS2_SafeLog (
     CreateTime TEXT NOT NULL,
     IsUpload INTEGER NOT NULL DEFAULT 0
 );
+
+CREATE TABLE KS2_OnlineRefund (
+    RefundId TEXT PRIMARY KEY,
+    KSCustomer_ID TEXT NOT NULL,
+    EOrderID TEXT NOT NULL DEFAULT '',
+    EOrderGoodsID TEXT NOT NULL DEFAULT '',
+    SkuId TEXT NOT NULL DEFAULT '',
+    Barcode TEXT NOT NULL DEFAULT '',
+    Numiid TEXT NOT NULL DEFAULT '',
+    Num INTEGER NOT NULL DEFAULT 0,
+    RefundFee NUMERIC NOT NULL DEFAULT 0,
+    Reason TEXT NOT NULL DEFAULT '',
+    ExpressNo TEXT NOT NULL DEFAULT '',
+    CompanyName TEXT NOT NULL DEFAULT '',
+    Goods_No TEXT NOT NULL DEFAULT '',
+    ColorID TEXT NOT NULL DEFAULT '',
+    Long TEXT NOT NULL DEFAULT '',
+    Size TEXT NOT NULL DEFAULT '',
+    StoreID TEXT NOT NULL DEFAULT '',
+    Status TEXT NOT NULL DEFAULT ''
+);
+
+-- 品牌特卖退款通知
+CREATE TABLE KS2_AgIntentRefund (
+    RefundId TEXT PRIMARY KEY,
+    KSCustomer_ID TEXT NOT NULL,
+    EOrderID TEXT NOT NULL,
+    Reason TEXT NOT NULL DEFAULT '',
+    CreateTime TEXT NOT NULL
+);
+
+CREATE TABLE KS2_RetailOrderRemarkLog (
+    RetailOrderID TEXT NOT NULL,
+    Remark TEXT NOT NULL,
+    UserNo TEXT NOT NULL,
+    Type INTEGER NOT NULL,
+    CreateTime TEXT NOT NULL
+);

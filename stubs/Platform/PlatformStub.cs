@@ -88,9 +88,14 @@ namespace Platform
                 case "qimen.fulllink":
                     return Update("orders", req, "EOrderID", "Status", "FullLinkStatus");
                 case "qimen.tradeuser.add":
-                    return Keep("tradeusers", req, !Items("tradeusers").Any(u => (string)u["shop"] == (string)req["shop"]), "用户已存在");
+                    return Once("tradeusers", req, "shop");
                 case "safelog.upload":
                     return Keep("safelogs", req, true, "");
+                case "central.order.cancel":
+                case "exchange.order.cancel":
+                    return Once(method, req, "retailOrderID");
+                case "central.order.refuse":
+                    return Once(method, req, "orderId");
                 default:
                     return Error("未知方法 " + method);
             }
@@ -148,6 +153,14 @@ namespace Platform
                 answers.Add(new JObject { [key] = item[key], ["IsSuccess"] = accepted, ["Msg"] = accepted ? "" : "不存在 " + item[key] });
             }
             return Ok(answers);
+        }
+
+        /// <summary>
+        /// Keeps the request unless one with the same keys was kept before.
+        /// </summary>
+        private JObject Once(string collection, JObject req, params string[] keys)
+        {
+            return Keep(collection, req, !Items(collection).Any(x => keys.All(k => (string)x[k] == (string)req[k])), "已处理过：" + string.Join(",", keys.Select(k => req[k])));
         }
 
         private static bool In(JToken list, JToken value)

@@ -41,7 +41,7 @@ namespace Kingshop.Tests
             Assert.Equal(1, retailOrder.QimenTradeUserAdd(_shop).Code);
             var again = retailOrder.QimenTradeUserAdd(_shop);
             Assert.Equal(0, again.Code);
-            Assert.Equal("用户已存在", again.Message);
+            Assert.Equal("已处理过：S1", again.Message);
         }
 
         [Fact]
