@@ -210,12 +210,11 @@ namespace Kingshop.Bll
 
                                         #region 微盟门店自动退货仓
                                         // GetStoreInfo yields a null StockID when no store row
-                                        // exists; break then stops every remaining store of this
-                                        // customer, not only this one.
+                                        // exists; only this store is skipped.
                                         if (string.IsNullOrEmpty(storeInfo.StockID))
                                         {
                                             Log.SaveLog("生成退货", string.Format("【{0}】没有绑定门店,跳过。", ConvertService.ConvertToString(gdStore.First()["RefundId"])));
-                                            break;
+                                            continue;
                                         }
 
                                         var groupStoreRetailOrder = from gr in gdStore.AsEnumerable() group gr by ConvertService.ConvertToString(gr["RetailOrderID"]);
@@ -290,12 +289,11 @@ namespace Kingshop.Bll
                                             customerID = ConvertService.ConvertToString(dtGroupData.Rows[0]["Customer_ID"]);
                                         }
                                         // A store with no chain shop row is still skipped even if
-                                        // the fallback produced a customer; break ends the loop
-                                        // over the remaining stores as well.
+                                        // the fallback produced a customer; later stores go on.
                                         if (dtRetailChainShop.Rows.Count <= 0 || string.IsNullOrWhiteSpace(customerID))
                                         {
                                             Log.SaveLog("生成退货", string.Format("【{0}】没有查询到对应销售门店,跳过。", ConvertService.ConvertToString(store.First()["RefundId"])));
-                                            break;
+                                            continue;
                                         }
                                         var storeRetailOrderGroup = from gr in store.AsEnumerable() group gr by ConvertService.ConvertToString(gr["RetailOrderID"]);
                                         foreach (var storeRetailOrder in storeRetailOrderGroup)
@@ -342,7 +340,7 @@ namespace Kingshop.Bll
                                         if (dtRetailChainShop.Rows.Count <= 0 || string.IsNullOrWhiteSpace(customerID))
                                         {
                                             Log.SaveLog("生成退货", string.Format("【{0}】没有查询到对应销售门店,跳过。", ConvertService.ConvertToString(store.First()["RefundId"])));
-                                            break;
+                                            continue;
                                         }
                                         var storeRetailOrderGroup = from gr in store.AsEnumerable() group gr by ConvertService.ConvertToString(gr["RetailOrderID"]);
                                         foreach (var storeRetailOrder in storeRetailOrderGroup)
@@ -609,11 +607,10 @@ namespace Kingshop.Bll
 
             foreach (DataTable dt in dsReturnDataTables.Tables)
             {
-                // An empty table ends the whole loop, so any later tables in the same data set are
-                // not turned into notices.
+                // An empty table is skipped; later tables in the same data set still become notices.
                 if (dt.Rows.Count == 0)
                 {
-                    break;
+                    continue;
                 }
                 // dtResult only holds the current notice's rows, so the notice ID and any error
                 // below apply to this notice alone.
@@ -1045,10 +1042,9 @@ namespace Kingshop.Bll
                     dr0["isExchange"] = 0;
                     dr0["IsReturnInvoice"] = 0;
                     dr0["BarCode"] = ConvertService.ConvertToString(refunds[0]["Barcode"]);
-                    // Price uses the refund's Num before line 914 lowers it, so a refund split
-                    // over several lines divides by its remaining count; for example fee 100 with
-                    // Num 4 gives 25 on the first line.
-                    dr0["DiscountPrice"] = (ConvertService.ConvertToDecimal(refunds[0]["RefundFee"]) / ConvertService.ConvertToInt(refunds[0]["Num"]));
+                    // Price is the fee over the refund's whole count, so every line of one refund
+                    // gets the same price; for example fee 100 with Num 4 gives 25.
+                    dr0["DiscountPrice"] = (ConvertService.ConvertToDecimal(refunds[0]["RefundFee"]) / ConvertService.ConvertToInt(refunds[0]["OriginalNum"]));
                     dtReturnTemp.Rows.Add(dr0);
 
                     refunds[0]["Num"] = iNum;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Kingshop.Entity;
 using Kingshop.IApi;
 
@@ -8,14 +9,22 @@ namespace Kingshop.Api
     {
         public RefundTaobao(KSCustomerEx ksCustomerEx) : base(ksCustomerEx) { }
 
+        /// <summary>
+        /// 下载服务单
+        /// </summary>
         public ApiResult Download()
         {
-            throw new NotImplementedException();
+            var dal = new Dal.KS2_OnlineRefund();
+            return Call("refunds.get", new { }, data => data.Sum(refund => dal.SaveOnlineRefund(ksCustomerEx.KSCustomer_ID, refund)));
         }
 
+        /// <summary>
+        /// 只更新已保存服务单的状态
+        /// </summary>
         public ApiResult DownloadRefundStatus()
         {
-            throw new NotImplementedException();
+            var dal = new Dal.KS2_OnlineRefund();
+            return Call("refunds.get", new { }, data => data.Sum(refund => dal.UpdateRefundStatus(ksCustomerEx.KSCustomer_ID, (string)refund["RefundId"], (string)refund["Status"])));
         }
 
         public ApiResult Cancel()

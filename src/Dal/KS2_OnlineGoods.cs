@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace Kingshop.Dal
@@ -23,9 +22,16 @@ namespace Kingshop.Dal
                 "FROM KS2_OnlineGoods g WHERE g.KSCustomer_ID = @p0", ksCustomer_ID);
         }
 
+        /// <summary>
+        /// 线上商品对应的条码：套装为每个组成条码一行，否则一行数量 1。
+        /// 按 WebBarcodeNum 匹配；平台 20、44 还要 WebGoodsNum；平台 36 按对应条码 RelateBarcode
+        /// </summary>
         public DataTable GetAllBarcodeByWebBarcodeNum(string ksCustomer_ID, string webBarcodeNum, string goodsNo, int platformID)
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT IFNULL(s.RelateBarcode, g.BarCode) AS RelateBarcode, g.WebBarcodeNum, g.WebGoodsNum, IFNULL(s.Quantity, 1) AS Quantity " +
+                "FROM KS2_OnlineGoods g LEFT JOIN KS2_Suite s ON s.SuiteBarcode = g.BarCode WHERE g.KSCustomer_ID = @p0 AND " +
+                "(CASE WHEN @p3 = 36 THEN IFNULL(s.RelateBarcode, g.BarCode) = @p1 ELSE g.WebBarcodeNum = @p1 AND (@p3 NOT IN (20, 44) OR g.WebGoodsNum = @p2) END)",
+                ksCustomer_ID, webBarcodeNum, goodsNo, platformID);
         }
     }
 }

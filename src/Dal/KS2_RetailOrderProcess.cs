@@ -32,7 +32,7 @@ namespace Kingshop.Dal
                 {
                     continue;
                 }
-                string retailOrderID = NewRetailOrderID();
+                string retailOrderID = Tool.NewID("R", "KS2_RetailOrder");
                 Tool.ExecuteSql("INSERT INTO KS2_RetailOrder (RetailOrderID, KSCustomer_ID, PlatformID, EOrderID, EOrderStatus, OrderType, StoreID, OriginalStoreID, DownloadTime) " +
                     "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)", retailOrderID, ksCustomerEx.KSCustomer_ID, ksCustomerEx.PlatformID, eOrderID, (string)order["Status"],
                     orderType ?? (string)order["OrderType"] ?? "", (string)order["StoreID"] ?? "", (string)order["OriginalStoreID"] ?? "", DateTime.Now);
@@ -44,11 +44,6 @@ namespace Kingshop.Dal
                 }
             }
             return orders.Count();
-        }
-
-        private static string NewRetailOrderID()
-        {
-            return "R" + ConvertService.ConvertToInt(Tool.Scalar("SELECT IFNULL(MAX(rowid), 0) + 1 FROM KS2_RetailOrder")).ToString("D8");
         }
 
         /// <summary>
@@ -116,7 +111,7 @@ namespace Kingshop.Dal
                 "AND EXISTS (SELECT 1 FROM KS2_RetailOrderGoods g WHERE g.RetailOrderID = r.RetailOrderID AND g.BarCode <> '')", strKSCustomer_ID, dateBegin, dateEnd);
             foreach (DataRow dr in dt.Rows)
             {
-                string newRetailOrderID = NewRetailOrderID();
+                string newRetailOrderID = Tool.NewID("R", "KS2_RetailOrder");
                 Tool.ExecuteSql("INSERT INTO KS2_RetailOrder (RetailOrderID, KSCustomer_ID, PlatformID, EOrderID, EOrderStatus, OrderType, StoreID, OriginalStoreID, IsMerge, SplitRetailOrderID, DownloadTime) " +
                     "SELECT @p1, KSCustomer_ID, PlatformID, EOrderID, EOrderStatus, OrderType, StoreID, OriginalStoreID, IsMerge, RetailOrderID, DownloadTime FROM KS2_RetailOrder WHERE RetailOrderID = @p0", dr["RetailOrderID"], newRetailOrderID);
                 Tool.ExecuteSql("UPDATE KS2_RetailOrderGoods SET RetailOrderID = @p1 WHERE RetailOrderID = @p0 AND BarCode = ''", dr["RetailOrderID"], newRetailOrderID);
@@ -260,29 +255,75 @@ namespace Kingshop.Dal
             return new ApiResult { Code = rows, Message = rows > 0 ? "" : "零售单" + retailOrderID + "不存在" };
         }
 
+        /// <summary>
+        /// 服务单按 EOrderGoodsID 对应的零售单明细
+        /// </summary>
         public DataTable GetRelateRetailOrderDataByEOrderGoodsID(DataTable dtOnlineRefund)
         {
-            throw new NotImplementedException();
+            return GetRelateRetailOrderData(dtOnlineRefund, "JOIN KS2_RetailOrderGoods g ON g.EOrderGoodsID = f.EOrderGoodsID JOIN KS2_RetailOrder r ON r.RetailOrderID = g.RetailOrderID");
         }
 
         public DataTable GetRelateRetailOrderDataByEOrderGoodsID(string eOrderGoodsID)
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT RetailOrderID, AutoID, Quantity FROM KS2_RetailOrderGoods WHERE EOrderGoodsID = @p0", eOrderGoodsID);
         }
 
+        /// <summary>
+        /// 服务单按条码对应的零售单明细（零售单的 EOrderID 包含服务单的）
+        /// </summary>
         public DataTable GetRelateRetailOrderDataByBarcode(DataTable dtOnlineRefund)
         {
-            throw new NotImplementedException();
+            return GetRelateRetailOrderData(dtOnlineRefund, "JOIN KS2_RetailOrder r ON r.KSCustomer_ID = f.KSCustomer_ID AND instr(r.EOrderID, f.EOrderID) > 0 " +
+                "JOIN KS2_RetailOrderGoods g ON g.RetailOrderID = r.RetailOrderID AND g.BarCode = f.Barcode");
         }
 
+        /// <summary>
+        /// 表0：零售单还可退的明细（EOrderGoodsID 为明细的 AutoID）
+        /// </summary>
         public DataSet Return_GetReturnData(string retailOrderID, bool isAll)
         {
-            throw new NotImplementedException();
+            return Tool.Query("SELECT AutoID AS EOrderGoodsID, BarCode, Quantity - ReturnQuantity AS Quantity FROM KS2_RetailOrderGoods WHERE RetailOrderID = @p0 AND Quantity > ReturnQuantity", retailOrderID).DataSet;
         }
 
+        /// <summary>
+        /// 退货：有仓库时生成退货通知单并返回其单号；没有仓库时退回门店库存（CUSTOMER_ID）并返回空串
+        /// </summary>
         public string ReturnRetailOrder(DataSet dsRetailOrder, string userNo)
         {
-            throw new NotImplementedException();
+            DataTable dtGoods = dsRetailOrder.Tables["RetailOrderData"];
+            DataTable dtCompany = dsRetailOrder.Tables["ReturnCompany"];
+            string warehouse_No = ConvertService.ConvertToString(dtCompany.Select("ID = 'WAREHOUSE_NO'")[0]["Data"]);
+            string customer_ID = ConvertService.ConvertToString(dtCompany.Select("ID = 'CUSTOMER_ID'")[0]["Data"]);
+            foreach (var line in dtGoods.AsEnumerable().GroupBy(dr => dr["EOrderGoodsID"].ToString()))
+            {
+                if (line.Sum(dr => ConvertService.ConvertToInt(dr["Quantity"])) > ConvertService.ConvertToInt(Tool.Scalar("SELECT Quantity - ReturnQuantity FROM KS2_RetailOrderGoods WHERE AutoID = @p0", line.Key)))
+                {
+                    throw new Exception("明细" + line.Key + "的退货数量超出可退数量");
+                }
+            }
+            string renoticeID = "";
+            if (warehouse_No != "")
+            {
+                renoticeID = Tool.NewID("RN", "KS2_Renotice");
+                DataRow drInfo = dsRetailOrder.Tables["ReturnInfo"].Rows[0];
+                Tool.ExecuteSql("INSERT INTO KS2_Renotice (RenoticeID, RetailOrderID, Warehouse_No, Customer_ID, ReturnLogisticsName, ReturnExpressNo, CreateUser, CreateTime) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)",
+                    renoticeID, dtGoods.Rows[0]["RetailOrderID"], warehouse_No, customer_ID, ConvertService.ConvertToString(drInfo["ReturnLogisticsName"]), ConvertService.ConvertToString(drInfo["ReturnExpressNo"]), userNo, DateTime.Now);
+            }
+            foreach (DataRow dr in dtGoods.Rows)
+            {
+                if (renoticeID != "")
+                {
+                    Tool.ExecuteSql("INSERT INTO KS2_RenoticeGoods (RenoticeID, AutoID, RefundId, BarCode, Goods_No, ColorID, Long, Size, Quantity, DiscountPrice, Explain) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10)",
+                        renoticeID, dr["EOrderGoodsID"], dr["RefundId"], dr["BarCode"], dr["Goods_No"], dr["ColorID"], dr["Long"], dr["Size"], dr["Quantity"], dr["DiscountPrice"], dr["Explain"]);
+                }
+                else
+                {
+                    Tool.ExecuteSql("INSERT INTO KS2_Stock (Warehouse_No, BarCode, Quantity) VALUES (@p0, @p1, @p2) ON CONFLICT (Warehouse_No, BarCode) DO UPDATE SET Quantity = Quantity + excluded.Quantity",
+                        customer_ID, dr["BarCode"], dr["Quantity"]);
+                }
+                Tool.ExecuteSql("UPDATE KS2_RetailOrderGoods SET ReturnQuantity = ReturnQuantity + @p1 WHERE AutoID = @p0", dr["EOrderGoodsID"], dr["Quantity"]);
+            }
+            return renoticeID;
         }
 
         private string SortingWaiting(string orderType, bool isOwnStore)
@@ -354,6 +395,14 @@ namespace Kingshop.Dal
             }
             subMsg = "库存不足";
             return false;
+        }
+
+        private DataTable GetRelateRetailOrderData(DataTable dtOnlineRefund, string join)
+        {
+            var refundIds = dtOnlineRefund.AsEnumerable().Select(dr => dr["RefundId"]).ToArray();
+            return Tool.Query("SELECT g.RetailOrderID, g.AutoID, r.EOrderID, g.EOrderGoodsID, g.BarCode AS Barcode, g.Goods_No, g.ColorID, g.Long, g.Size, g.DiscountPrice, g.Quantity, " +
+                "r.StoreID, r.OriginalStoreID, f.RefundId, f.ExpressNo, c.ReturnWarehouse, c.Customer_ID FROM KS2_OnlineRefund f JOIN KS2_Customer c ON c.KSCustomer_ID = f.KSCustomer_ID " +
+                join + " WHERE f.RefundId IN (" + string.Join(", ", refundIds.Select((id, i) => "@p" + i)) + ") ORDER BY f.RefundId, g.AutoID", refundIds);
         }
     }
 }

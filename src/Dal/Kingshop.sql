@@ -122,7 +122,61 @@ CREATE TABLE KS2_OnlineRefund (
     Long TEXT NOT NULL DEFAULT '',
     Size TEXT NOT NULL DEFAULT '',
     StoreID TEXT NOT NULL DEFAULT '',
-    Status TEXT NOT NULL DEFAULT ''
+    Status TEXT NOT NULL DEFAULT '',
+    -- 自动退货处理中的锁
+    LockOrderID TEXT NOT NULL DEFAULT ''
+);
+
+-- 已生成退货的服务单明细
+CREATE TABLE KS2_OnlineRefundLog (
+    RefundId TEXT NOT NULL,
+    RetailOrderID TEXT NOT NULL,
+    AutoID TEXT NOT NULL,
+    RenoticeID TEXT NOT NULL DEFAULT '',
+    Num INTEGER NOT NULL,
+    CreateTime TEXT NOT NULL
+);
+
+-- 退货通知单
+CREATE TABLE KS2_Renotice (
+    RenoticeID TEXT PRIMARY KEY,
+    RetailOrderID TEXT NOT NULL,
+    Warehouse_No TEXT NOT NULL,
+    Customer_ID TEXT NOT NULL DEFAULT '',
+    ReturnLogisticsName TEXT NOT NULL DEFAULT '',
+    ReturnExpressNo TEXT NOT NULL DEFAULT '',
+    CreateUser TEXT NOT NULL,
+    CreateTime TEXT NOT NULL
+);
+
+CREATE TABLE KS2_RenoticeGoods (
+    RenoticeID TEXT NOT NULL,
+    AutoID INTEGER NOT NULL,
+    RefundId TEXT NOT NULL DEFAULT '',
+    BarCode TEXT NOT NULL DEFAULT '',
+    Goods_No TEXT NOT NULL DEFAULT '',
+    ColorID TEXT NOT NULL DEFAULT '',
+    Long TEXT NOT NULL DEFAULT '',
+    Size TEXT NOT NULL DEFAULT '',
+    Quantity INTEGER NOT NULL,
+    DiscountPrice NUMERIC NOT NULL DEFAULT 0,
+    Explain TEXT NOT NULL DEFAULT ''
+);
+
+-- 门店：总店退回店铺仓库，其它退到绑定的库存 StockID
+CREATE TABLE KS2_Store (
+    KSCustomer_ID TEXT NOT NULL,
+    ShopID TEXT NOT NULL,
+    IsHeadStore INTEGER NOT NULL DEFAULT 0,
+    StockID TEXT,
+    Type INTEGER NOT NULL DEFAULT 0
+);
+
+-- 连锁销售门店
+CREATE TABLE KS2_RetailChainShop (
+    KSCustomer_ID TEXT NOT NULL,
+    ShopNo TEXT NOT NULL,
+    Customer_ID TEXT NOT NULL DEFAULT ''
 );
 
 -- 品牌特卖退款通知

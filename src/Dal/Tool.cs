@@ -34,6 +34,14 @@ namespace Kingshop.Dal
             return ConvertService.ConvertToInt(Scalar("SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name=@p0", name)) > 0;
         }
 
+        /// <summary>
+        /// 新单号：前缀加表的下一个行号
+        /// </summary>
+        public static string NewID(string prefix, string table)
+        {
+            return prefix + ConvertService.ConvertToInt(Scalar("SELECT IFNULL(MAX(rowid), 0) + 1 FROM " + table)).ToString("D8");
+        }
+
         public static DataTable Query(string sql, params object[] values)
         {
             return Run(sql, values, cmd =>
@@ -41,13 +49,19 @@ namespace Kingshop.Dal
                 DataSet ds = new DataSet { EnforceConstraints = false };
                 DataTable dt = new DataTable();
                 ds.Tables.Add(dt);
+                // 逐行读入，不带源表的主键：Load 会按主键合并联接出的重复行
                 using (var reader = cmd.ExecuteReader())
                 {
-                    dt.Load(reader);
-                }
-                foreach (DataColumn column in dt.Columns)
-                {
-                    column.ReadOnly = false;
+                    foreach (DataRow column in reader.GetSchemaTable().Rows)
+                    {
+                        dt.Columns.Add((string)column["ColumnName"], (Type)column["DataType"]);
+                    }
+                    while (reader.Read())
+                    {
+                        object[] values = new object[reader.FieldCount];
+                        reader.GetValues(values);
+                        dt.Rows.Add(values);
+                    }
                 }
                 return dt;
             });

@@ -96,6 +96,8 @@ namespace Platform
                     return Once(method, req, "retailOrderID");
                 case "central.order.refuse":
                     return Once(method, req, "orderId");
+                case "refunds.get":
+                    return Ok(new JArray(Find("refunds", req)));
                 default:
                     return Error("未知方法 " + method);
             }
