@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Linq;
 using Kingshop.Entity;
 
 namespace Kingshop.Api
@@ -19,14 +18,13 @@ namespace Kingshop.Api
         {
             DataTable items = Dal.Tool.Query("SELECT EOrderID FROM KS2_RetailOrder WHERE KSCustomer_ID = @p0 AND OrderType = 'OXO' AND Status = 1 AND SortTime <= @p1",
                 ksCustomerEx.KSCustomer_ID, DateTime.Now.AddHours(-OutStockTime));
-            DataTable dtResult = PostItems("vip.oxo.outstock", items);
-            if (dtResult == null)
+            ApiResult result = CallItems("vip.oxo.outstock", items, dr =>
+                Dal.Tool.ExecuteSql("UPDATE KS2_RetailOrder SET Status = 2 WHERE KSCustomer_ID = @p0 AND EOrderID = @p1 AND OrderType = 'OXO'", ksCustomerEx.KSCustomer_ID, dr["EOrderID"]));
+            if (result.Code == 1)
             {
-                return new ApiResult { Code = 0, Message = "唯品会OXO出库调用失败" };
+                result.Message = string.Format("出库成功{0}个，失败{1}个", result.Message, items.Rows.Count - int.Parse(result.Message));
             }
-            int shipped = dtResult.AsEnumerable().Count(dr => (bool)dr["IsSuccess"] &&
-                Dal.Tool.ExecuteSql("UPDATE KS2_RetailOrder SET Status = 2 WHERE KSCustomer_ID = @p0 AND EOrderID = @p1 AND OrderType = 'OXO'", ksCustomerEx.KSCustomer_ID, dr["EOrderID"]) > 0);
-            return new ApiResult { Code = 1, Message = string.Format("出库成功{0}个，失败{1}个", shipped, items.Rows.Count - shipped) };
+            return result;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Kingshop.Entity;
@@ -69,12 +70,11 @@ namespace Kingshop.Api
         }
 
         /// <summary>
-        /// 逐条应答的调用：返回平台对每条的结果（键, IsSuccess, Msg）；调用失败时为 null
+        /// 逐条应答的调用：平台对每条的结果（键, IsSuccess, Msg）中接受的交给 accept；返回 Code 1 及处理的条数，失败返回 Code 0 及平台消息
         /// </summary>
-        protected DataTable PostItems(string method, DataTable items)
+        protected ApiResult CallItems(string method, DataTable items, Func<DataRow, int> accept)
         {
-            JObject answer = Post(method, new { items });
-            return IsSuccess(answer) ? answer["data"].ToObject<DataTable>() : null;
+            return Call(method, new { items }, data => data.ToObject<DataTable>().AsEnumerable().Count(dr => (bool)dr["IsSuccess"] && accept(dr) > 0));
         }
     }
 }

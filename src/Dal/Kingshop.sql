@@ -124,7 +124,9 @@ CREATE TABLE KS2_OnlineRefund (
     StoreID TEXT NOT NULL DEFAULT '',
     Status TEXT NOT NULL DEFAULT '',
     -- 自动退货处理中的锁
-    LockOrderID TEXT NOT NULL DEFAULT ''
+    LockOrderID TEXT NOT NULL DEFAULT '',
+    -- 已向品牌特卖报同时配送取消
+    IsSendGoodsCancel INTEGER NOT NULL DEFAULT 0
 );
 
 -- 已生成退货的服务单明细

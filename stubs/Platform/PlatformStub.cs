@@ -98,6 +98,17 @@ namespace Platform
                     return Once(method, req, "orderId");
                 case "refunds.get":
                     return Ok(new JArray(Find("refunds", req)));
+                case "grandsale.options.get":
+                    return Ok(_data["grandsale"] ?? new JObject());
+                case "ag.intentrefund.get":
+                    return Ok(new JArray(Find("intentrefunds", req)));
+                case "ag.sendgoods.cancel":
+                    var refunds = Find("refunds", new JObject { ["shop"] = req["shop"] }).ToList();
+                    return PerItem(method, req, "RefundId", id => refunds.Any(r => (string)r["RefundId"] == (string)id));
+                case "tmc.user.permit":
+                    return Keep("tmcusers", req, true, "");
+                case "tmc.group.add":
+                    return Once("tmcgroups", req, "shop", "name");
                 default:
                     return Error("未知方法 " + method);
             }

@@ -33,7 +33,8 @@ namespace Kingshop.Api.VIP
         public DataSet FeedbackJITXWaitResult(DataSet dsJITX)
         {
             DataSet ds = new DataSet();
-            ds.Tables.Add(PostItems("vip.jitx.feedback", dsJITX.Tables[0]) ?? new DataTable());
+            var answer = Post("vip.jitx.feedback", new { items = dsJITX.Tables[0] });
+            ds.Tables.Add(IsSuccess(answer) ? answer["data"].ToObject<DataTable>() : new DataTable());
             return ds;
         }
     }
