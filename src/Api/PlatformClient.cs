@@ -43,7 +43,7 @@ namespace Kingshop.Api
             return JObject.Parse(PostText(method, request.ToString(Formatting.None)));
         }
 
-        protected static bool IsSuccess(JObject answer)
+        public static bool IsSuccess(JObject answer)
         {
             return (string)answer["code"] == "0";
         }

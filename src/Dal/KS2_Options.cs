@@ -25,7 +25,7 @@ namespace Kingshop.Dal
 
         public bool IsOptionsTrue(string ksCustomer_ID, EOptionsKey key, bool defaultValue)
         {
-            object data = Tool.Scalar("SELECT Data FROM KS2_Options WHERE KSCustomer_ID=@p0 AND Name=@p1", ksCustomer_ID, key.ToString());
+            object data = GetData(ksCustomer_ID, key.ToString());
             return data == null ? defaultValue : ConvertService.ConvertToBool(data);
         }
 
@@ -36,7 +36,15 @@ namespace Kingshop.Dal
 
         public string GetOptionsData(string ksCustomer_ID, string optionName)
         {
-            return ConvertService.ConvertToString(Tool.Scalar("SELECT Data FROM KS2_Options WHERE KSCustomer_ID=@p0 AND Name=@p1", ksCustomer_ID, optionName));
+            return ConvertService.ConvertToString(GetData(ksCustomer_ID, optionName));
+        }
+
+        /// <summary>
+        /// 存的数据，没有时为 null
+        /// </summary>
+        private object GetData(string ksCustomer_ID, string name)
+        {
+            return Tool.Scalar("SELECT Data FROM KS2_Options WHERE KSCustomer_ID=@p0 AND Name=@p1", ksCustomer_ID, name);
         }
 
         /// <summary>

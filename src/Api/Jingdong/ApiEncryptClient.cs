@@ -13,7 +13,7 @@ namespace Kingshop.Api.Jingdong
         public string DoPostByJCloudService(string body, string method)
         {
             JObject answer = JObject.Parse(PlatformClient.PostText(method, body));
-            return (string)answer["code"] == "0" ? (string)answer["data"] : "";
+            return PlatformClient.IsSuccess(answer) ? (string)answer["data"] : "";
         }
     }
 }
