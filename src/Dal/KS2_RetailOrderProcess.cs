@@ -256,7 +256,7 @@ namespace Kingshop.Dal
         }
 
         /// <summary>
-        /// 服务单按 EOrderGoodsID 对应的零售单明细
+        /// 服务单按 EOrderGoodsID 对应的已发货零售单明细
         /// </summary>
         public DataTable GetRelateRetailOrderDataByEOrderGoodsID(DataTable dtOnlineRefund)
         {
@@ -269,7 +269,7 @@ namespace Kingshop.Dal
         }
 
         /// <summary>
-        /// 服务单按条码对应的零售单明细（零售单的 EOrderID 包含服务单的）
+        /// 服务单按条码对应的已发货零售单明细（零售单的 EOrderID 包含服务单的）
         /// </summary>
         public DataTable GetRelateRetailOrderDataByBarcode(DataTable dtOnlineRefund)
         {
@@ -402,7 +402,7 @@ namespace Kingshop.Dal
             var refundIds = dtOnlineRefund.AsEnumerable().Select(dr => dr["RefundId"]).ToArray();
             return Tool.Query("SELECT g.RetailOrderID, g.AutoID, r.EOrderID, g.EOrderGoodsID, g.BarCode AS Barcode, g.Goods_No, g.ColorID, g.Long, g.Size, g.DiscountPrice, g.Quantity, " +
                 "r.StoreID, r.OriginalStoreID, f.RefundId, f.ExpressNo, c.ReturnWarehouse, c.Customer_ID FROM KS2_OnlineRefund f JOIN KS2_Customer c ON c.KSCustomer_ID = f.KSCustomer_ID " +
-                join + " WHERE f.RefundId IN (" + string.Join(", ", refundIds.Select((id, i) => "@p" + i)) + ") ORDER BY f.RefundId, g.AutoID", refundIds);
+                join + " WHERE r.Status = 2 AND f.RefundId IN (" + string.Join(", ", refundIds.Select((id, i) => "@p" + i)) + ") ORDER BY f.RefundId, g.AutoID", refundIds);
         }
     }
 }

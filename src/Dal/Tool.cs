@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Microsoft.Data.Sqlite;
 using Torvoza.Core;
 
@@ -50,19 +52,24 @@ namespace Kingshop.Dal
                 DataTable dt = new DataTable();
                 ds.Tables.Add(dt);
                 // 逐行读入，不带源表的主键：Load 会按主键合并联接出的重复行
+                var rows = new List<object[]>();
                 using (var reader = cmd.ExecuteReader())
                 {
-                    foreach (DataRow column in reader.GetSchemaTable().Rows)
-                    {
-                        dt.Columns.Add((string)column["ColumnName"], (Type)column["DataType"]);
-                    }
                     while (reader.Read())
                     {
                         object[] values = new object[reader.FieldCount];
                         reader.GetValues(values);
-                        dt.Rows.Add(values);
+                        rows.Add(values);
+                    }
+                    // 列类型按读到的值定：NUMERIC 列整数存为整数、小数存为实数，兼有时取实数
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        var types = rows.Select(r => r[i].GetType()).Where(t => t != typeof(DBNull)).Distinct().ToList();
+                        dt.Columns.Add(reader.GetName(i), types.Count == 0 ? reader.GetFieldType(i) : types.Count == 1 ? types[0]
+                            : types.All(t => t == typeof(long) || t == typeof(double)) ? typeof(double) : typeof(object));
                     }
                 }
+                rows.ForEach(r => dt.Rows.Add(r));
                 return dt;
             });
         }

@@ -106,7 +106,7 @@ namespace Platform
                     var refunds = Find("refunds", new JObject { ["shop"] = req["shop"] }).ToList();
                     return PerItem(method, req, "RefundId", id => refunds.Any(r => (string)r["RefundId"] == (string)id));
                 case "tmc.user.permit":
-                    return Keep("tmcusers", req, true, "");
+                    return Find("tmcpermits", req).Any() ? Ok() : Error("店铺 " + req["shop"] + " 未开通售后权限");
                 case "tmc.group.add":
                     return Once("tmcgroups", req, "shop", "name");
                 default:

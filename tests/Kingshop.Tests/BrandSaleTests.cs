@@ -11,7 +11,7 @@ namespace Kingshop.Tests
 
         public BrandSaleTests()
         {
-            StartStub("{grandsale: {KS2_AGApiIP: '127.0.0.1', KS2_AGAllowRecall: 'true'}, refunds: [{shop: 'S1', RefundId: 'F1'}, {shop: 'S1', RefundId: 'F2'}]," +
+            StartStub("{tmcpermits: [{shop: 'S1'}], grandsale: {KS2_AGApiIP: '127.0.0.1', KS2_AGAllowRecall: 'true'}, refunds: [{shop: 'S1', RefundId: 'F1'}, {shop: 'S1', RefundId: 'F2'}]," +
                 "intentrefunds: [{shop: 'S1', RefundId: 'A1', EOrderID: 'E1', Reason: '不要了', Modified: '2026-12-01 10:00:00'}, {shop: 'S2', RefundId: 'A2', EOrderID: 'E2', Modified: '2026-12-01 10:00:00'}]}");
             _shop = Shop("S1");
         }
@@ -24,6 +24,7 @@ namespace Kingshop.Tests
             Assert.Equal("true", new KS2_Options().GetOptionsData("KS2_AGAllowRecall"));
 
             Assert.True(refund.TmcUserPermit(_shop));
+            Assert.False(refund.TmcUserPermit(Shop("S2")));
             Assert.True(refund.TmcGroupAdd(_shop, "ag"));
             Assert.False(refund.TmcGroupAdd(_shop, "ag"));
             Assert.True(refund.TmcGroupAdd(_shop, "ag2"));

@@ -51,7 +51,7 @@ namespace Kingshop.Tests
             Refund("FA3", "A", "A3", 4, barcode: "B3", fee: 100);
             Sql("UPDATE KS2_OnlineRefund SET StoreID = 'W'");
             ReturnShop("B", 18);
-            Order("RB1", "B", "EB1", "B1:B1:2:15");
+            Order("RB1", "B", "EB1", "B1:B1:2:15.5");
             Refund("FB1", "B", "B1", 1);
             Refund("FB2", "B", "NONE", 1);
             ReturnShop("C", 20);
@@ -83,6 +83,10 @@ namespace Kingshop.Tests
             ReturnShop("H", 1, "");
             Order("RH1", "H", "EH1", "H1:B1:1");
             Refund("FH1", "H", "H1", 1);
+            Sql("UPDATE KS2_RetailOrder SET Status = 2");
+            ReturnShop("T", 1);
+            Order("RT1", "T", "ET1", "T1:B1:1:50", 1);
+            Refund("FT1", "T", "T1", 1);
             var refund = new KS2_OnlineRefund();
 
             refund.AutoReturn();
@@ -92,7 +96,7 @@ namespace Kingshop.Tests
                 string.Join(" ", Query("SELECT l.RefundId || ':' || IFNULL(n.Warehouse_No || '/' || n.Customer_ID, '') AS R FROM KS2_OnlineRefundLog l " +
                     "LEFT JOIN KS2_Renotice n ON n.RenoticeID = l.RenoticeID ORDER BY l.RefundId").Select().Select(r => r["R"])));
             Assert.Equal("STK:B3:4 CY:B5:1", string.Join(" ", Query("SELECT Warehouse_No || ':' || BarCode || ':' || Quantity AS S FROM KS2_Stock").Select().Select(r => r["S"])));
-            Assert.Equal("FA1:B1:1:10 FB1:B1:1:15 FD1:B1:1:0 FE1:B1:1:0 FF1:I1:1:0 FF1:I2:2:0 FF3:B2:1:0 FG1:B7:1:20", string.Join(" ",
+            Assert.Equal("FA1:B1:1:10 FB1:B1:1:15.5 FD1:B1:1:0 FE1:B1:1:0 FF1:I1:1:0 FF1:I2:2:0 FF3:B2:1:0 FG1:B7:1:20", string.Join(" ",
                 Query("SELECT RefundId || ':' || BarCode || ':' || Quantity || ':' || DiscountPrice AS G FROM KS2_RenoticeGoods ORDER BY RefundId, AutoID").Select().Select(r => r["G"])));
             Assert.Equal(0L, Value("SELECT COUNT(*) FROM KS2_OnlineRefund WHERE LockOrderID <> ''"));
         }
