@@ -48,9 +48,7 @@ namespace Kingshop.Dal
         {
             return Run(sql, values, cmd =>
             {
-                DataSet ds = new DataSet { EnforceConstraints = false };
-                DataTable dt = new DataTable();
-                ds.Tables.Add(dt);
+                DataTable dt = new DataSet().Tables.Add();
                 // 逐行读入，不带源表的主键：Load 会按主键合并联接出的重复行
                 var rows = new List<object[]>();
                 using (var reader = cmd.ExecuteReader())
