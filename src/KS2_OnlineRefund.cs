@@ -371,7 +371,8 @@ namespace Kingshop.Bll
                         case 39:
                         case 43:
                             // These platforms match retail order lines by barcode instead of by
-                            // order goods ID, and each matched line returns one unit.
+                            // order goods ID, and each matched line returns what the refund
+                            // still has, up to what the line can still return.
                             DataTable dtBarcodeOrderGoods = _dalKS2_RetailOrderProcess.GetRelateRetailOrderDataByBarcode(dtPlatformGroupData);
                             //根据零售单分组生成退货单
                             var groupRetailOrderJingdong = from gr in dtBarcodeOrderGoods.AsEnumerable() group gr by ConvertService.ConvertToString(gr["RetailOrderID"]);
@@ -394,7 +395,7 @@ namespace Kingshop.Bll
             }
 
             // The GetReturnData methods lower "Num" as they consume it and the Jingdong path
-            // removes matched rows, so a row whose Num still equals its OriginalNum was never
+            // removes used-up rows, so a row whose Num still equals its OriginalNum was never
             // matched to any order line.
             foreach (DataRow dr in dtOnlineRefund.Rows)
             {
@@ -460,14 +461,16 @@ namespace Kingshop.Bll
                 }
 
                 // The relation rows are cached in _dtOnlineGoodsRelate across refunds and calls,
-                // so each barcode is fetched from the database only when the cache has no match.
+                // so each barcode is fetched from the database only when the cache has no match
+                // for the refund's shop.
+                string strShopFilter = string.Format("KSCustomer_ID='{0}' AND ", ConvertService.ConvertToString(dr["KSCustomer_ID"]));
                 if (_dtOnlineGoodsRelate != null)
                 {
                     // Platforms 20 and 44 also need the web goods number, because the same web
                     // barcode can belong to several goods there.
-                    if (platFormId == 36) rows = _dtOnlineGoodsRelate.Select(string.Format("RelateBarcode='{0}'", sScanBarcode));
-                    else if (new int[] { 20, 44 }.Contains(platFormId)) rows = _dtOnlineGoodsRelate.Select(string.Format("WebBarcodeNum='{0}' AND WebGoodsNum='{1}'", sScanBarcode, strGoodsNo));
-                    else rows = _dtOnlineGoodsRelate.Select(string.Format("WebBarcodeNum='{0}'", sScanBarcode));
+                    if (platFormId == 36) rows = _dtOnlineGoodsRelate.Select(strShopFilter + string.Format("RelateBarcode='{0}'", sScanBarcode));
+                    else if (new int[] { 20, 44 }.Contains(platFormId)) rows = _dtOnlineGoodsRelate.Select(strShopFilter + string.Format("WebBarcodeNum='{0}' AND WebGoodsNum='{1}'", sScanBarcode, strGoodsNo));
+                    else rows = _dtOnlineGoodsRelate.Select(strShopFilter + string.Format("WebBarcodeNum='{0}'", sScanBarcode));
                 }
                 if (rows == null || rows.Length == 0)
                 {
@@ -485,9 +488,9 @@ namespace Kingshop.Bll
                     }
                     if (_dtOnlineGoodsRelate != null)
                     {
-                        if (platFormId == 36) rows = _dtOnlineGoodsRelate.Select(string.Format("RelateBarcode='{0}'", sScanBarcode));
-                        else if (new int[] { 20, 44 }.Contains(platFormId)) rows = _dtOnlineGoodsRelate.Select(string.Format("WebBarcodeNum='{0}' AND WebGoodsNum='{1}'", sScanBarcode, strGoodsNo));
-                        else rows = _dtOnlineGoodsRelate.Select(string.Format("WebBarcodeNum='{0}'", sScanBarcode));
+                        if (platFormId == 36) rows = _dtOnlineGoodsRelate.Select(strShopFilter + string.Format("RelateBarcode='{0}'", sScanBarcode));
+                        else if (new int[] { 20, 44 }.Contains(platFormId)) rows = _dtOnlineGoodsRelate.Select(strShopFilter + string.Format("WebBarcodeNum='{0}' AND WebGoodsNum='{1}'", sScanBarcode, strGoodsNo));
+                        else rows = _dtOnlineGoodsRelate.Select(strShopFilter + string.Format("WebBarcodeNum='{0}'", sScanBarcode));
                     }
                 }
 
@@ -936,10 +939,11 @@ namespace Kingshop.Bll
                     {
                         continue;
                     }
-                    // Each matched row consumes one returnable unit of the order line, while the
-                    // notice quantity is taken from the refund's Num.
-                    iQuantity--;
-                    dtOrderGoods[0]["Quantity"] = iQuantity;
+                    // The notice returns the refund's Num up to the line's returnable quantity,
+                    // and the same is reserved on the line; for example Num 2 on a line with 1
+                    // left returns 1 and leaves 1 for a later line.
+                    int iReturnNum = Math.Min(iQuantity, ConvertService.ConvertToInt(dtRefund[0]["Num"]));
+                    dtOrderGoods[0]["Quantity"] = iQuantity - iReturnNum;
 
                     DataRow dr0 = dtReturnTemp.NewRow();
                     dr0["RefundId"] = ConvertService.ConvertToString(dtRefund[0]["RefundId"]);
@@ -951,7 +955,7 @@ namespace Kingshop.Bll
                     dr0["ColorID"] = ConvertService.ConvertToString(dtRefund[0]["ColorID"]);
                     dr0["Long"] = ConvertService.ConvertToString(dtRefund[0]["Long"]);
                     dr0["Size"] = ConvertService.ConvertToString(dtRefund[0]["Size"]);
-                    dr0["Quantity"] = ConvertService.ConvertToInt(dtRefund[0]["Num"]);
+                    dr0["Quantity"] = iReturnNum;
                     dr0["Explain"] = ConvertService.ConvertToString(dtRefund[0]["Reason"]);
                     dr0["isExchange"] = 0;
                     dr0["IsReturnInvoice"] = 0;
@@ -960,7 +964,11 @@ namespace Kingshop.Bll
                     dtReturnTemp.Rows.Add(dr0);
 
                     //移除当前数据
-                    dtOnlineRefund.Rows.Remove(dtRefund[0]);
+                    dtRefund[0]["Num"] = ConvertService.ConvertToInt(dtRefund[0]["Num"]) - iReturnNum;
+                    if (ConvertService.ConvertToInt(dtRefund[0]["Num"]) <= 0)
+                    {
+                        dtOnlineRefund.Rows.Remove(dtRefund[0]);
+                    }
                     if (string.IsNullOrWhiteSpace(gpExpress.Key))
                     {
                         dsReturnTable.Tables.Add(dtReturnTemp.Copy());

@@ -28,7 +28,7 @@ namespace Kingshop.Dal
         /// </summary>
         public DataTable GetAllBarcodeByWebBarcodeNum(string ksCustomer_ID, string webBarcodeNum, string goodsNo, int platformID)
         {
-            return Tool.Query("SELECT IFNULL(s.RelateBarcode, g.BarCode) AS RelateBarcode, g.WebBarcodeNum, g.WebGoodsNum, IFNULL(s.Quantity, 1) AS Quantity " +
+            return Tool.Query("SELECT IFNULL(s.RelateBarcode, g.BarCode) AS RelateBarcode, g.KSCustomer_ID, g.WebBarcodeNum, g.WebGoodsNum, IFNULL(s.Quantity, 1) AS Quantity " +
                 "FROM KS2_OnlineGoods g LEFT JOIN KS2_Suite s ON s.SuiteBarcode = g.BarCode WHERE g.KSCustomer_ID = @p0 AND " +
                 "(CASE WHEN @p3 = 36 THEN IFNULL(s.RelateBarcode, g.BarCode) = @p1 ELSE g.WebBarcodeNum = @p1 AND (@p3 NOT IN (20, 44) OR g.WebGoodsNum = @p2) END)",
                 ksCustomer_ID, webBarcodeNum, goodsNo, platformID);

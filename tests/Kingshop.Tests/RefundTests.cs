@@ -62,8 +62,10 @@ namespace Kingshop.Tests
             Refund("FC1", "C", "C1", 1, barcode: "B4");
             Refund("FC2", "C", "C2", 1, barcode: "B5");
             ReturnShop("D", 37);
+            Order("RD0", "D", "ED0", "D0:B1:1");
             Order("RD1", "D", "ED1", "D1:B1:1");
-            Sql("UPDATE KS2_RetailOrder SET OriginalStoreID = 'Z' WHERE RetailOrderID = 'RD1'");
+            Sql("UPDATE KS2_RetailOrder SET OriginalStoreID = IIF(RetailOrderID = 'RD1', 'Z', 'Q') WHERE KSCustomer_ID = 'D'");
+            Refund("FD0", "D", "D0", 1);
             Refund("FD1", "D", "D1", 1);
             ReturnShop("E", 37);
             Order("RE1", "E", "EE1", "E1:B1:1");
@@ -78,8 +80,8 @@ namespace Kingshop.Tests
             Refund("FF2", "F", "F2", 1, "X1");
             Refund("FF3", "F", "F3", 1, "X2");
             ReturnShop("G", 2);
-            Order("RG1", "G", "G1,G2", "G1:B7:1:20");
-            Refund("FG1", "G", "", 1, "JX", "B7", "G2");
+            Order("RG1", "G", "G1,G2", "G1:B7:1:20 G3:B7:1:20");
+            Refund("FG1", "G", "", 2, "JX", "B7", "G2");
             ReturnShop("H", 1, "");
             Order("RH1", "H", "EH1", "H1:B1:1");
             Refund("FH1", "H", "H1", 1);
@@ -92,11 +94,11 @@ namespace Kingshop.Tests
             refund.AutoReturn();
             refund.AutoReturn();
 
-            Assert.Equal("FA1:RW/CA FA3: FA3: FB1:RW/CB FC2: FD1:RW/CZ FE1:RW/CE FF1:RW/CF FF1:RW/CF FF3:RW/CF FG1:RW/CG",
+            Assert.Equal("FA1:RW/CA FA3: FA3: FB1:RW/CB FC2: FD1:RW/CZ FE1:RW/CE FF1:RW/CF FF1:RW/CF FF3:RW/CF FG1:RW/CG FG1:RW/CG",
                 string.Join(" ", Query("SELECT l.RefundId || ':' || IFNULL(n.Warehouse_No || '/' || n.Customer_ID, '') AS R FROM KS2_OnlineRefundLog l " +
                     "LEFT JOIN KS2_Renotice n ON n.RenoticeID = l.RenoticeID ORDER BY l.RefundId").Select().Select(r => r["R"])));
             Assert.Equal("STK:B3:4 CY:B5:1", string.Join(" ", Query("SELECT Warehouse_No || ':' || BarCode || ':' || Quantity AS S FROM KS2_Stock").Select().Select(r => r["S"])));
-            Assert.Equal("FA1:B1:1:10 FB1:B1:1:15.5 FD1:B1:1:0 FE1:B1:1:0 FF1:I1:1:0 FF1:I2:2:0 FF3:B2:1:0 FG1:B7:1:20", string.Join(" ",
+            Assert.Equal("FA1:B1:1:10 FB1:B1:1:15.5 FD1:B1:1:0 FE1:B1:1:0 FF1:I1:1:0 FF1:I2:2:0 FF3:B2:1:0 FG1:B7:1:20 FG1:B7:1:20", string.Join(" ",
                 Query("SELECT RefundId || ':' || BarCode || ':' || Quantity || ':' || DiscountPrice AS G FROM KS2_RenoticeGoods ORDER BY RefundId, AutoID").Select().Select(r => r["G"])));
             Assert.Equal(0L, Value("SELECT COUNT(*) FROM KS2_OnlineRefund WHERE LockOrderID <> ''"));
         }
