@@ -942,7 +942,8 @@ namespace Kingshop.Bll
                     // The notice returns the refund's Num up to the line's returnable quantity,
                     // and the same is reserved on the line; for example Num 2 on a line with 1
                     // left returns 1 and leaves 1 for a later line.
-                    int iReturnNum = Math.Min(iQuantity, ConvertService.ConvertToInt(dtRefund[0]["Num"]));
+                    int iNum = ConvertService.ConvertToInt(dtRefund[0]["Num"]);
+                    int iReturnNum = Math.Min(iQuantity, iNum);
                     dtOrderGoods[0]["Quantity"] = iQuantity - iReturnNum;
 
                     DataRow dr0 = dtReturnTemp.NewRow();
@@ -964,8 +965,9 @@ namespace Kingshop.Bll
                     dtReturnTemp.Rows.Add(dr0);
 
                     //移除当前数据
-                    dtRefund[0]["Num"] = ConvertService.ConvertToInt(dtRefund[0]["Num"]) - iReturnNum;
-                    if (ConvertService.ConvertToInt(dtRefund[0]["Num"]) <= 0)
+                    iNum -= iReturnNum;
+                    dtRefund[0]["Num"] = iNum;
+                    if (iNum <= 0)
                     {
                         dtOnlineRefund.Rows.Remove(dtRefund[0]);
                     }
