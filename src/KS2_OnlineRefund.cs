@@ -41,7 +41,7 @@ namespace Kingshop.Bll
             string lockOrderID = string.Empty;
             try
             {
-                DataTable dtOnlineRefund = _dalKS2_OnlineRefund.GetAutoReturnOnlinRefund();
+                DataTable dtOnlineRefund = _dalKS2_OnlineRefund.GetAutoReturnOnlineRefund();
                 if (dtOnlineRefund.Rows.Count == 0)
                 {
                     Log.SaveLog("自动退货", string.Format("未找到任何需要自动退货的服务单。", dtOnlineRefund.Rows.Count));
@@ -249,13 +249,13 @@ namespace Kingshop.Bll
                                 // Option 20 enables the chain store path only for platform 20;
                                 // option 37 checks below apply only to platform 37, so each flag
                                 // is false for the other platform.
-                                bool blnOpenYouYanChain = gp.Key == 20 && ConvertService.ConvertToBool(_dalKS2_Options.GetOptionsData(gc.Key, "KS2_OpenYouZanChain"));
-                                bool blnOpenYouYanMultStore = (gp.Key == 20 && ConvertService.ConvertToBool(_dalKS2_Options.GetOptionsData(gc.Key, "KS2_YouZanChainAutoReturnWare"))) ||
+                                bool blnOpenYouZanChain = gp.Key == 20 && ConvertService.ConvertToBool(_dalKS2_Options.GetOptionsData(gc.Key, "KS2_OpenYouZanChain"));
+                                bool blnOpenYouZanMultStore = (gp.Key == 20 && ConvertService.ConvertToBool(_dalKS2_Options.GetOptionsData(gc.Key, "KS2_YouZanChainAutoReturnWare"))) ||
                                     (gp.Key == 37 && ConvertService.ConvertToBool(_dalKS2_Options.GetOptionsData(gc.Key, "KS2_YikeMultipleStoresAutoReturnWare")));
                                 bool blnOpenYikeMultStore = gp.Key == 37 && ConvertService.ConvertToBool(_dalKS2_Options.GetOptionsData(gc.Key, "KS2_OpenYikeMultipleStores"));
                                 bool blnOrderTakeStoreSaleChannel = gp.Key == 37 && ConvertService.ConvertToBool(_dalKS2_Options.GetOptionsData(gc.Key, "KS2_MultStoreBusiOrderTakeStoreSaleChannel"));
 
-                                if ((blnOpenYouYanChain || blnOpenYikeMultStore) && !blnOpenYouYanMultStore)
+                                if ((blnOpenYouZanChain || blnOpenYikeMultStore) && !blnOpenYouZanMultStore)
                                 {
                                     // When orders take the store's sale channel, the original
                                     // store ID rather than the current StoreID decides which store
@@ -813,7 +813,7 @@ namespace Kingshop.Bll
                     return null;
                 }
                 DataTable dtReturnTemp = GetReturnTemp();
-                foreach (var drRefundRetialOrder in gpExpress)
+                foreach (var drRefundRetailOrder in gpExpress)
                 {
                     if (string.IsNullOrWhiteSpace(gpExpress.Key))
                     {
@@ -824,12 +824,12 @@ namespace Kingshop.Bll
 
                     // Matches the refund row by its order goods ID; this row's Num is shared by
                     // all groups and lowered as it is consumed.
-                    DataRow[] refunds = dtOnlineRefund.Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetialOrder["EOrderGoodsID"]).TrimEnd()));
+                    DataRow[] refunds = dtOnlineRefund.Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetailOrder["EOrderGoodsID"]).TrimEnd()));
                     if (refunds.Length == 0)
                     {
                         continue;
                     }
-                    DataRow[] rows = returnData.Tables[0].Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetialOrder["AutoID"]).TrimEnd()));
+                    DataRow[] rows = returnData.Tables[0].Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetailOrder["AutoID"]).TrimEnd()));
                     if (rows.Length == 0)
                     {
                         continue;
@@ -861,17 +861,17 @@ namespace Kingshop.Bll
                     dr0["RetailOrderID"] = ConvertService.ConvertToString(curRetailOrderID);
                     dr0["ExpressNo"] = ConvertService.ConvertToString(refunds[0]["ExpressNo"]);
                     dr0["CompanyName"] = ConvertService.ConvertToString(refunds[0]["CompanyName"]);
-                    dr0["EOrderGoodsID"] = ConvertService.ConvertToString(drRefundRetialOrder["AutoID"]);
-                    dr0["Goods_No"] = ConvertService.ConvertToString(drRefundRetialOrder["Goods_No"]);
-                    dr0["ColorID"] = ConvertService.ConvertToString(drRefundRetialOrder["ColorID"]);
-                    dr0["Long"] = ConvertService.ConvertToString(drRefundRetialOrder["Long"]);
-                    dr0["Size"] = ConvertService.ConvertToString(drRefundRetialOrder["Size"]);
+                    dr0["EOrderGoodsID"] = ConvertService.ConvertToString(drRefundRetailOrder["AutoID"]);
+                    dr0["Goods_No"] = ConvertService.ConvertToString(drRefundRetailOrder["Goods_No"]);
+                    dr0["ColorID"] = ConvertService.ConvertToString(drRefundRetailOrder["ColorID"]);
+                    dr0["Long"] = ConvertService.ConvertToString(drRefundRetailOrder["Long"]);
+                    dr0["Size"] = ConvertService.ConvertToString(drRefundRetailOrder["Size"]);
                     dr0["Quantity"] = iReturnQuantity;
                     dr0["Explain"] = ConvertService.ConvertToString(refunds[0]["Reason"]);
                     dr0["isExchange"] = 0;
                     dr0["IsReturnInvoice"] = 0;
-                    dr0["BarCode"] = ConvertService.ConvertToString(drRefundRetialOrder["Barcode"]);
-                    dr0["DiscountPrice"] = ConvertService.ConvertToDecimal(drRefundRetialOrder["DiscountPrice"]);
+                    dr0["BarCode"] = ConvertService.ConvertToString(drRefundRetailOrder["Barcode"]);
+                    dr0["DiscountPrice"] = ConvertService.ConvertToDecimal(drRefundRetailOrder["DiscountPrice"]);
                     dtReturnTemp.Rows.Add(dr0);
 
                     // The remainder may be zero or below; later rows for this refund are then
@@ -1002,19 +1002,19 @@ namespace Kingshop.Bll
                     return null;
                 }
                 DataTable dtReturnTemp = GetReturnTemp();
-                foreach (var drRefundRetialOrder in gpExpress)
+                foreach (var drRefundRetailOrder in gpExpress)
                 {
                     if (string.IsNullOrWhiteSpace(gpExpress.Key))
                     {
                         dtReturnTemp = GetReturnTemp();
                     }
 
-                    DataRow[] refunds = dtOnlineRefund.Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetialOrder["EOrderGoodsID"]).TrimEnd()));
+                    DataRow[] refunds = dtOnlineRefund.Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetailOrder["EOrderGoodsID"]).TrimEnd()));
                     if (refunds.Length == 0)
                     {
                         continue;
                     }
-                    DataRow[] rows = returnData.Tables[0].Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetialOrder["AutoID"]).TrimEnd()));
+                    DataRow[] rows = returnData.Tables[0].Select(string.Format("EOrderGoodsID = '{0}'", ConvertService.ConvertToString(drRefundRetailOrder["AutoID"]).TrimEnd()));
                     if (rows.Length == 0)
                     {
                         continue;
@@ -1042,7 +1042,7 @@ namespace Kingshop.Bll
                     dr0["RetailOrderID"] = ConvertService.ConvertToString(curRetailOrderID);
                     dr0["ExpressNo"] = ConvertService.ConvertToString(refunds[0]["ExpressNo"]);
                     dr0["CompanyName"] = ConvertService.ConvertToString(refunds[0]["CompanyName"]);
-                    dr0["EOrderGoodsID"] = ConvertService.ConvertToString(drRefundRetialOrder["AutoID"]);
+                    dr0["EOrderGoodsID"] = ConvertService.ConvertToString(drRefundRetailOrder["AutoID"]);
                     dr0["Goods_No"] = ConvertService.ConvertToString(refunds[0]["Goods_No"]);
                     dr0["ColorID"] = ConvertService.ConvertToString(refunds[0]["ColorID"]);
                     dr0["Long"] = ConvertService.ConvertToString(refunds[0]["Long"]);

@@ -205,7 +205,7 @@ namespace Kingshop.Bll
         public ApiResult ExecuteOxoOutStock(KSCustomerEx ksCustomer, int OutStockTime)
         {
             OrderVIPOXO order = new OrderVIPOXO(ksCustomer);
-            return order.ExecOuStock(OutStockTime);
+            return order.ExecOutStock(OutStockTime);
         }
 
         #endregion
@@ -245,7 +245,7 @@ namespace Kingshop.Bll
         {
             Api.VIP.Order order = new Api.VIP.Order(ksCustomerEx);
 
-            return order.DownloadwaitDeliveryOrders(timeFrom, timeTo);
+            return order.DownloadWaitDeliveryOrders(timeFrom, timeTo);
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace Kingshop.Bll
                                 XiaoDianTraceBatchRecord(ksCustomer_ID, dtXiaoDian, ds.Tables[1]);
                             }
 
-                            new KS2_RetailOrderProcess().UpdateUpdateTraceBatchRecordSendStatus(dtXiaoDian, OnlineOrderExtensionFieldName.XiaoDian);
+                            new KS2_RetailOrderProcess().UpdateTraceBatchRecordSendStatus(dtXiaoDian, OnlineOrderExtensionFieldName.XiaoDian);
                         }
                     }
                 }
@@ -633,7 +633,7 @@ namespace Kingshop.Bll
                             api.XiaoDianTraceBatchRecord(request);
 
                             OrderProcess.UpdateTraceBatchRecordSendStatus(dtOrder, request);
-                            new KS2_RetailOrderProcess().UpdateUpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDian);
+                            new KS2_RetailOrderProcess().UpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDian);
                             request.trace_list.ForEach(x =>
                             {
                                 x.status = XiaoDianTraceRecordStatus.Signed;
@@ -642,7 +642,7 @@ namespace Kingshop.Bll
                             api.XiaoDianTraceBatchRecord(request);
 
                             OrderProcess.UpdateTraceBatchRecordSendStatus(dtOrder, request);
-                            new KS2_RetailOrderProcess().UpdateUpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDianSigned);
+                            new KS2_RetailOrderProcess().UpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDianSigned);
                         }
                         catch (Exception ex)
                         {
@@ -661,7 +661,7 @@ namespace Kingshop.Bll
                     api.XiaoDianTraceBatchRecord(request);
 
                     OrderProcess.UpdateTraceBatchRecordSendStatus(dtOrder, request);
-                    new KS2_RetailOrderProcess().UpdateUpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDian);
+                    new KS2_RetailOrderProcess().UpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDian);
                     request.trace_list.ForEach(x =>
                     {
                         x.status = XiaoDianTraceRecordStatus.Signed;
@@ -670,7 +670,7 @@ namespace Kingshop.Bll
                     api.XiaoDianTraceBatchRecord(request);
 
                     OrderProcess.UpdateTraceBatchRecordSendStatus(dtOrder, request);
-                    new KS2_RetailOrderProcess().UpdateUpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDianSigned);
+                    new KS2_RetailOrderProcess().UpdateTraceBatchRecordSendStatus(dtOrder, OnlineOrderExtensionFieldName.XiaoDianSigned);
                 }
                 catch (Exception ex)
                 {

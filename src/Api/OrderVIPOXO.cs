@@ -14,7 +14,7 @@ namespace Kingshop.Api
         /// <summary>
         /// 配货已满 OutStockTime 小时的 OXO 订单出库，平台接受的置为已发货
         /// </summary>
-        public ApiResult ExecOuStock(int OutStockTime)
+        public ApiResult ExecOutStock(int OutStockTime)
         {
             DataTable items = Dal.Tool.Query("SELECT EOrderID FROM KS2_RetailOrder WHERE KSCustomer_ID = @p0 AND OrderType = 'OXO' AND Status = 1 AND SortTime <= @p1",
                 ksCustomerEx.KSCustomer_ID, DateTime.Now.AddHours(-OutStockTime));

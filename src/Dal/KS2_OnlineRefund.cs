@@ -32,7 +32,7 @@ namespace Kingshop.Dal
         /// <summary>
         /// 未关闭、未生成退货、未锁定的服务单，带店铺的平台、缺省收退货仓库及客户
         /// </summary>
-        public DataTable GetAutoReturnOnlinRefund()
+        public DataTable GetAutoReturnOnlineRefund()
         {
             return Tool.Query("SELECT f.*, c.PlatformID, c.ReturnWarehouse, c.Customer_ID, f.Num AS OriginalNum FROM KS2_OnlineRefund f JOIN KS2_Customer c ON c.KSCustomer_ID = f.KSCustomer_ID " +
                 "WHERE f.Status <> 'CLOSED' AND f.LockOrderID = '' AND NOT EXISTS (SELECT 1 FROM KS2_OnlineRefundLog l WHERE l.RefundId = f.RefundId)");

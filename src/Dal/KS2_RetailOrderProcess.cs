@@ -139,7 +139,7 @@ namespace Kingshop.Dal
             return dtOrder.DataSet;
         }
 
-        public void UpdateUpdateTraceBatchRecordSendStatus(DataTable dtOrder, string fieldName)
+        public void UpdateTraceBatchRecordSendStatus(DataTable dtOrder, string fieldName)
         {
             foreach (DataRow dr in dtOrder.Rows)
             {

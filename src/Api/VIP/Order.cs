@@ -12,7 +12,7 @@ namespace Kingshop.Api.VIP
         /// <summary>
         /// 下载 JITX 订单，与订单下载同样保存
         /// </summary>
-        public ApiResult DownloadwaitDeliveryOrders(DateTime timeFrom, DateTime timeTo)
+        public ApiResult DownloadWaitDeliveryOrders(DateTime timeFrom, DateTime timeTo)
         {
             return Call("vip.jitx.orders.get", new { from = timeFrom, to = timeTo }, data => new Dal.KS2_RetailOrderProcess().SaveOnlineOrders(ksCustomerEx, data, "JITX"));
         }
