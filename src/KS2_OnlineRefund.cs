@@ -44,7 +44,7 @@ namespace Kingshop.Bll
                 DataTable dtOnlineRefund = _dalKS2_OnlineRefund.GetAutoReturnOnlineRefund();
                 if (dtOnlineRefund.Rows.Count == 0)
                 {
-                    Log.SaveLog("自动退货", string.Format("未找到任何需要自动退货的服务单。", dtOnlineRefund.Rows.Count));
+                    Log.SaveLog("自动退货", "未找到任何需要自动退货的服务单。");
                     return;
                 }
                 Log.SaveLog("自动退货", string.Format("开始自动退货，共{0}个。", dtOnlineRefund.Rows.Count));
@@ -122,7 +122,7 @@ namespace Kingshop.Bll
 
                 if (string.IsNullOrEmpty(returnWarehouse))
                 {
-                    Log.SaveLog("生成退货", string.Format("【{0}】请先设置店铺【{1}】的缺省收退货仓库。", strRefundId, dtOnlineRefund.Rows[i]["KSCustomer_ID"]).ToString());
+                    Log.SaveLog("生成退货", string.Format("【{0}】请先设置店铺【{1}】的缺省收退货仓库。", strRefundId, dtOnlineRefund.Rows[i]["KSCustomer_ID"]));
                     dtOnlineRefund.Rows.RemoveAt(i);
                     continue;
                 }
@@ -446,7 +446,7 @@ namespace Kingshop.Bll
                 {
                     platFormId = 0;
                 }
-                string sScanBarcode = ConvertService.ConvertToString((platFormId == 36 && string.IsNullOrWhiteSpace(ConvertService.ConvertToString(dr["SkuId"]))) ? ConvertService.ConvertToString(dr["Barcode"]) : ConvertService.ConvertToString(dr["SkuId"])).Trim();
+                string sScanBarcode = ((platFormId == 36 && string.IsNullOrWhiteSpace(ConvertService.ConvertToString(dr["SkuId"]))) ? ConvertService.ConvertToString(dr["Barcode"]) : ConvertService.ConvertToString(dr["SkuId"])).Trim();
                 string strGoodsNo = ConvertService.ConvertToString(dr["Numiid"]);
 
                 //1 淘宝平台
@@ -858,7 +858,7 @@ namespace Kingshop.Bll
                     rows[0]["Quantity"] = iQuantity - iReturnQuantity;
                     DataRow dr0 = dtReturnTemp.NewRow();
                     dr0["RefundId"] = ConvertService.ConvertToString(refunds[0]["RefundId"]);
-                    dr0["RetailOrderID"] = ConvertService.ConvertToString(curRetailOrderID);
+                    dr0["RetailOrderID"] = curRetailOrderID;
                     dr0["ExpressNo"] = ConvertService.ConvertToString(refunds[0]["ExpressNo"]);
                     dr0["CompanyName"] = ConvertService.ConvertToString(refunds[0]["CompanyName"]);
                     dr0["EOrderGoodsID"] = ConvertService.ConvertToString(drRefundRetailOrder["AutoID"]);
@@ -1039,7 +1039,7 @@ namespace Kingshop.Bll
                     rows[0]["Quantity"] = iQuantity - iReturnQuantity;
                     DataRow dr0 = dtReturnTemp.NewRow();
                     dr0["RefundId"] = ConvertService.ConvertToString(refunds[0]["RefundId"]);
-                    dr0["RetailOrderID"] = ConvertService.ConvertToString(curRetailOrderID);
+                    dr0["RetailOrderID"] = curRetailOrderID;
                     dr0["ExpressNo"] = ConvertService.ConvertToString(refunds[0]["ExpressNo"]);
                     dr0["CompanyName"] = ConvertService.ConvertToString(refunds[0]["CompanyName"]);
                     dr0["EOrderGoodsID"] = ConvertService.ConvertToString(drRefundRetailOrder["AutoID"]);

@@ -544,7 +544,7 @@ namespace Kingshop.Bll
                 return;
             }
 
-            var task = new System.Threading.Tasks.Task(() =>
+            var task = new Task(() =>
             {
                 DataSet ds = new KS2_RetailOrderProcess().GetNoSplitAndNoMergeOrder(dtRetailOrderID, new int[] { 36 }, OnlineOrderExtensionFieldName.XiaoDian);
 
