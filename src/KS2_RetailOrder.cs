@@ -313,8 +313,8 @@ namespace Kingshop.Bll
         public void AutoRestoreRetailOrder()
         {
             KS2_RetailOrderProcess dal = new KS2_RetailOrderProcess();
-            DataTable dtFromTo = dal.GetNeedRestoreRetailOrder();
-            RestoreRetailOrder(dal, dtFromTo);
+            DataTable dtNeedRestore = dal.GetNeedRestoreRetailOrder();
+            RestoreRetailOrder(dal, dtNeedRestore);
         }
 
         /// <summary>
@@ -353,8 +353,8 @@ namespace Kingshop.Bll
         public void AutoRestoreRetailOrderByIntentRefund()
         {
             KS2_RetailOrderProcess dal = new KS2_RetailOrderProcess();
-            DataTable dtFromTo = dal.GetNeedRestoreRetailOrderByIntentRefund();
-            RestoreRetailOrder(dal, dtFromTo);
+            DataTable dtNeedRestore = dal.GetNeedRestoreRetailOrderByIntentRefund();
+            RestoreRetailOrder(dal, dtNeedRestore);
         }
 
         /// <summary>
@@ -364,15 +364,15 @@ namespace Kingshop.Bll
         public void AutoRestoreRetailOrder(string strKSCustomer_ID)
         {
             KS2_RetailOrderProcess dal = new KS2_RetailOrderProcess();
-            DataTable dtFromTo = dal.GetAutoRestoreOrder(strKSCustomer_ID);
+            DataTable dtNeedRestore = dal.GetAutoRestoreOrder(strKSCustomer_ID);
 
-            if (dtFromTo == null || dtFromTo.Rows.Count <= 0)
+            if (dtNeedRestore == null || dtNeedRestore.Rows.Count <= 0)
             {
                 return;
             }
-            RestoreRetailOrder(dal, dtFromTo);
+            RestoreRetailOrder(dal, dtNeedRestore);
             //关闭客服端订单
-            dal.UpdateOrderCloseOperatorStatusByRetailOrderId(strKSCustomer_ID, dtFromTo);
+            dal.UpdateOrderCloseOperatorStatusByRetailOrderId(strKSCustomer_ID, dtNeedRestore);
         }
 
         #endregion
