@@ -123,16 +123,12 @@ namespace Kingshop.Dal
         /// </summary>
         public DataSet GetNoSplitAndNoMergeOrder(DataTable dtRetailOrderID, int[] platformIDs, string fieldName)
         {
-            var ids = dtRetailOrderID.AsEnumerable().Select(dr => ConvertService.ConvertToString(dr["RetailOrderID"])).ToList();
-            DataTable dtOrder = Tool.Query("SELECT RetailOrderID, EOrderID, IsMerge, OperatorStatusID, PlatformID, KSCustomer_ID FROM KS2_RetailOrder WHERE Status = 1 AND " + fieldName + " = 0");
-            foreach (DataRow dr in dtOrder.Select())
-            {
-                if (!ids.Contains(ConvertService.ConvertToString(dr["RetailOrderID"])) || !platformIDs.Contains(ConvertService.ConvertToInt(dr["PlatformID"])))
-                {
-                    dtOrder.Rows.Remove(dr);
-                }
-            }
-            DataTable dtGoods = Tool.Query("SELECT g.RetailOrderID, g.EOrderID, g.EOrderGoodsID, g.Quantity FROM KS2_RetailOrderGoods g JOIN KS2_RetailOrder r ON r.RetailOrderID = g.RetailOrderID WHERE r.Status = 1 AND r." + fieldName + " = 0");
+            object[] ids = dtRetailOrderID.AsEnumerable().Select(dr => (object)ConvertService.ConvertToString(dr["RetailOrderID"])).ToArray();
+            object[] values = ids.Concat(platformIDs.Cast<object>()).ToArray();
+            string where = " WHERE r.Status = 1 AND r." + fieldName + " = 0 AND r.RetailOrderID IN (" + Tool.Parameters(0, ids.Length) +
+                ") AND r.PlatformID IN (" + Tool.Parameters(ids.Length, platformIDs.Length) + ")";
+            DataTable dtOrder = Tool.Query("SELECT r.RetailOrderID, r.EOrderID, r.IsMerge, r.OperatorStatusID, r.PlatformID, r.KSCustomer_ID FROM KS2_RetailOrder r" + where, values);
+            DataTable dtGoods = Tool.Query("SELECT g.RetailOrderID, g.EOrderID, g.EOrderGoodsID, g.Quantity FROM KS2_RetailOrderGoods g JOIN KS2_RetailOrder r ON r.RetailOrderID = g.RetailOrderID" + where, values);
             dtGoods.DataSet.Tables.Remove(dtGoods);
             dtGoods.TableName = "Goods";
             dtOrder.DataSet.Tables.Add(dtGoods);
@@ -402,7 +398,7 @@ namespace Kingshop.Dal
             var refundIds = dtOnlineRefund.AsEnumerable().Select(dr => dr["RefundId"]).ToArray();
             return Tool.Query("SELECT g.RetailOrderID, g.AutoID, r.EOrderID, g.EOrderGoodsID, g.BarCode AS Barcode, g.Goods_No, g.ColorID, g.Long, g.Size, g.DiscountPrice, g.Quantity, " +
                 "r.StoreID, r.OriginalStoreID, f.RefundId, f.ExpressNo, c.ReturnWarehouse, c.Customer_ID FROM KS2_OnlineRefund f JOIN KS2_Customer c ON c.KSCustomer_ID = f.KSCustomer_ID " +
-                join + " WHERE r.Status = 2 AND f.RefundId IN (" + string.Join(", ", refundIds.Select((id, i) => "@p" + i)) + ") ORDER BY f.RefundId, g.AutoID", refundIds);
+                join + " WHERE r.Status = 2 AND f.RefundId IN (" + Tool.Parameters(0, refundIds.Length) + ") ORDER BY f.RefundId, g.AutoID", refundIds);
         }
     }
 }

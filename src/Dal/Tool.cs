@@ -44,6 +44,14 @@ namespace Kingshop.Dal
             return prefix + ConvertService.ConvertToInt(Scalar("SELECT IFNULL(MAX(rowid), 0) + 1 FROM " + table)).ToString("D8");
         }
 
+        /// <summary>
+        /// count 个参数名，从 @p{start} 起，以逗号分隔（用于 IN 列表）
+        /// </summary>
+        public static string Parameters(int start, int count)
+        {
+            return string.Join(", ", Enumerable.Range(start, count).Select(i => "@p" + i));
+        }
+
         public static DataTable Query(string sql, params object[] values)
         {
             return Run(sql, values, cmd =>
